@@ -64,4 +64,24 @@ namespace ChiikawaAdventure
     }
 
     public sealed class ChiikawaGeneratedAssets : ScriptableObject {}
+
+    /// <summary>
+    /// The game's start: builds what a scene would hold, in this order because each later Awake
+    /// and Start looks the earlier ones up.
+    /// </summary>
+    public static class ChiikawaAssetBootstrap
+    {
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+        private static void CreateWorld()
+        {
+            ChiikawaIdleState.Create();
+            // The ground's top is at y = 0, and it reaches past the farthest region and candy at ±300.
+            GameObject ground=new GameObject("Ground");ground.transform.position=new Vector3(0,-.5f,0);ground.AddComponent<BoxCollider>().size=new Vector3(800,1,800);
+            Light sun=new GameObject("Sun").AddComponent<Light>();sun.type=LightType.Directional;sun.transform.rotation=Quaternion.Euler(50,-30,0);
+            ChiikawaPlayer player=ChiikawaPlayer.CreateCharacter(Vector3.zero).GetComponent<ChiikawaPlayer>();player.WorldLimit=300;
+            ChiikawaCamera view=new GameObject("Main Camera"){tag="MainCamera"}.AddComponent<ChiikawaCamera>();view.Target=player.transform;
+            ChiikawaIdleWorld.Create(player);ChiikawaIdleUI.Create();ChiikawaAdventureHUD.Create(player);new GameObject("World Life").AddComponent<ChiikawaWorldLife>();
+            ChiikawaCharacterSelection.Create(player);
+        }
+    }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace ChiikawaAdventure {
     /// <summary>
-    /// One exam attempt. Fight starts in Battle; Weed goes from Questions to Pulling; every other
+    /// One exam attempt. Hunt starts in Battle; Weed goes from Questions to Pulling; every other
     /// job is Questions only. A single wrong answer ends the attempt.
     /// </summary>
     public sealed class ChiikawaExamSession {
@@ -44,7 +44,7 @@ namespace ChiikawaAdventure {
             // Lower grades need more weeds: grade 1 gives 5 + 3*5 = 20, grade 5 gives 5 + 3*1 = 8.
             WeedTarget = 5 + 3 * (6 - Grade);
             drinkOffset = random.Next(0, DrinkPrompts.Length);
-            if (Job == JobKind.Fight) {
+            if (Job == JobKind.Hunt) {
                 Stage = ExamStage.Battle;
                 SecondsLeft = 24 + Grade;
                 // Boss health is (15 - Grade) hits of the exam attack: 14x at grade 1 and 10x at

@@ -511,7 +511,7 @@ namespace ChiikawaAdventure
             Transform flower=Group(parent,"Five-petal stitched flower",center);flower.localRotation=rotation;
             for(int i=0;i<5;i++)
             {
-                float a=i*Mathf.PI*2f/5f;Transform p=Sphere(flower,"Padded silk petal",new Vector3(Mathf.Sin(a)*radius*0.52f,Mathf.Cos(a)*radius*0.52f,0.006f),new Vector3(radius*0.61f,radius*0.95f,radius*0.24f),petals);
+                float a=i*Mathf.PI*2f/5f;Transform p=Sphere(flower,"Padded silk petal",new Vector3(Mathf.Sin(a)*radius*0.52f,Mathf.Cos(a)*radius*0.52f,0.006f),new Vector3(radius*0.61f,radius*0.95f,radius*0.24f),petals).transform;
                 p.localRotation=Quaternion.Euler(0,0,-i*72);
             }
             Sphere(flower,"Golden daisy heart",new Vector3(0,0,radius*0.160f),new Vector3(radius*0.55f,radius*0.55f,radius*0.29f),middle);

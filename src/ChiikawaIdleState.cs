@@ -82,7 +82,7 @@ namespace ChiikawaAdventure
 		public double DailyFortuneSecondsLeft { get { DateTime kst = DateTime.UtcNow.AddHours(9); if (data.LastFortuneDay < KstDayKey(kst)) return 0d; return Math.Max(0d, (kst.Date.AddDays(1) - kst).TotalSeconds); } }
 		public JobKind CurrentJob { get { return (JobKind)data.CurrentJob; } set { if (!ValidJob(value) || data.CurrentJob == (int)value) return; data.CurrentJob = (int)value; Touch(); } }
 		private static bool ValidJob(JobKind job) { return job >= JobKind.Hunt && job <= JobKind.Work; }
-		private static bool ValidKind(ItemKind kind) { return kind >= ItemKind.Weapon && kind <= ItemKind.Pet; }
+		private static bool ValidKind(ItemKind kind) { return kind >= ItemKind.Outfit && kind <= ItemKind.Cape; }
 		/// <summary>
 		/// Year*10000 + Month*100 + Day keeps calendar order, so days can be compared as plain
 		/// integers.

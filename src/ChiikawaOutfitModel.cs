@@ -216,7 +216,7 @@ namespace ChiikawaAdventure
             gold=Fabric("Embroidered gold",new Color(1.00f,.74f,.23f),.35f,.25f);pink=Fabric("Reference strawberry pink cloth",new Color(1f,.55f,.65f),.18f);blue=Fabric("Powder blue cotton",new Color(.43f,.73f,.85f),.18f);
             // Common items with Variant 3 or more take one of ten themed costumes, starting from
             // Variant 3. Variants of 12 and up all give index 9.
-            if(item.Rarity==Rarity.Common&&item.Variant>=3){BuildThemed(Mathf.Clamp(item.Variant-3,0,9));return;}
+            if(item.Rarity==ItemRarity.Common&&item.Variant>=3){BuildThemed(Mathf.Clamp(item.Variant-3,0,9));return;}
             // Three variants per rarity, and variants above 2 count as 2. For example, Rarity
             // value 2 with Variant 1 gives design 7. Values past 11 match no case, so only the
             // materials get made.
