@@ -35,7 +35,7 @@ static class Program
                     case "scroll": HostDriver.Scroll(Number(rest)); break;
                     case "screen": PrintScreen(); break;
                     case "quit": HostDriver.Shutdown(); return;
-                    default: Console.WriteLine("commands: wait <s>, press <Key>, hold <Key> <s>, click <label>, clickat <x> <y> [button], clickobject <name>, drag <x1> <y1> <x2> <y2> [button], scroll <amount>, screen, quit"); break;
+                    default: Console.WriteLine("commands: wait <s>, press <Key>, hold <Key> <s>, click <label>, clickat <x> <y> [button], clickobject <name>, drag <x1> <y1> <x2> <y2> [button], scroll <notches>, screen, quit"); break;
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("bad command: " + line + " (" + e.Message + ")"); }

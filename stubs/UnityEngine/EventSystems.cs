@@ -365,7 +365,8 @@ namespace UnityEngine.InputSystem.UI
             if (scroll.sqrMagnitude > 0f)
             {
                 PointerEventData data = buttons[0];
-                data.scrollDelta = scroll;
+                // The mouse reports 120 per wheel notch; UI scrolling counts notches.
+                data.scrollDelta = scroll / 120f;
                 ExecuteEvents.ExecuteHierarchy<IScrollHandler>(over, h => h.OnScroll(data));
             }
         }

@@ -39,7 +39,8 @@ namespace UnityEngine
         public static void MouseDown(int button = 0) { InputState.SetMouseButton(button, true); Frame(); }
         public static void MouseUp(int button = 0) { InputState.SetMouseButton(button, false); Frame(); }
         public static void ClickAt(Vector2 screenPosition, int button = 0) { MoveMouse(screenPosition); MouseDown(button); MouseUp(button); }
-        public static void Scroll(float amount) { InputState.AddScroll(new Vector2(0f, amount)); Frame(); }
+        // Turns the wheel by notches (positive away from the user); the mouse reports 120 a notch.
+        public static void Scroll(float notches) { InputState.AddScroll(new Vector2(0f, notches * 120f)); Frame(); }
 
         public static void Drag(Vector2 from, Vector2 to, int button = 0, int steps = 10)
         {
