@@ -1517,7 +1517,7 @@ namespace ChiikawaAdventure
             if (drinkStartButton)
             {
                 drinkStartButton.interactable = !sessionActive && !restCoolingDown;
-                drinkStartButton.GetComponentInChildren<Text>().text = restCoolingDown
+                drinkStartButton.GetComponentInChildren<Text>(true).text = restCoolingDown
                     ? "다음 퀴즈까지 " + DrinkWaitText(drinkCooldown)
                     : "퀴즈 3문제 시작";
             }
