@@ -38,15 +38,6 @@ namespace UnityEngine
             return true;
         }
 
-        // Reads interleaved samples from offsetSamples on, wrapping to the start like SetData.
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null) throw new ArgumentNullException(nameof(data));
-            if (offsetSamples < 0 || offsetSamples >= samples) throw new ArgumentException("Offset is outside the clip.");
-            int start = offsetSamples * channels, count = Math.Min(data.Length, this.data.Length);
-            for (int i = 0; i < count; i++) data[i] = this.data[(start + i) % this.data.Length];
-            return true;
-        }
     }
 
     // Plays in the sense of keeping time: a played clip counts as playing for its length at the

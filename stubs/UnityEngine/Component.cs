@@ -50,7 +50,6 @@ namespace UnityEngine
             coroutine.Advance();
             return coroutine;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) c.Stop(); }
     }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         // Like the engine's default maximumDeltaTime, one long frame counts as at most a third of a second.
         public static float maximumDeltaTime => 1f / 3f;
     }

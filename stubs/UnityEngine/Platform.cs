@@ -106,8 +106,6 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out string value) ? value : defaultValue;
         public static void SetString(string key, string value) { Values[key] = value ?? ""; dirty = true; }
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Values.Remove(key)) dirty = true; }
 
         public static void Save()
         {

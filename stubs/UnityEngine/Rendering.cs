@@ -459,7 +459,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         readonly HashSet<string> keywords = new HashSet<string>();
         readonly Dictionary<string, string> tags = new Dictionary<string, string>();
         int queueOverride = -1;
@@ -477,7 +476,6 @@ namespace UnityEngine
             shader = source.shader;
             foreach (var e in source.colors) colors[e.Key] = e.Value;
             foreach (var e in source.floats) floats[e.Key] = e.Value;
-            foreach (var e in source.textures) textures[e.Key] = e.Value;
             foreach (var e in source.tags) tags[e.Key] = e.Value;
             keywords.UnionWith(source.keywords);
             queueOverride = source.queueOverride;
@@ -501,7 +499,7 @@ namespace UnityEngine
         }
 
         public bool HasProperty(string name) =>
-            colors.ContainsKey(name) || floats.ContainsKey(name) || textures.ContainsKey(name) || (shader && shader.Properties.Contains(name));
+            colors.ContainsKey(name) || floats.ContainsKey(name) || (shader && shader.Properties.Contains(name));
 
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name)
@@ -512,25 +510,8 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => floats[name] = value;
-        public void SetInt(string name, int value) => floats[name] = value;
-        public float GetFloat(string name)
-        {
-            if (floats.TryGetValue(name, out float value)) return value;
-            switch (name)
-            {
-                case "_Smoothness": case "_Glossiness": return 0.5f;
-                case "_SrcBlend": case "_ZWrite": return 1f;
-                case "_Cull": return 2f;
-                default: return 0f;
-            }
-        }
-
-        public void SetTexture(string name, Texture value) => textures[name] = value;
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture value) ? value : null;
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         public void SetOverrideTag(string tag, string val)
         {
@@ -588,7 +569,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => Readable()[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => Readable()[Index(x, y)];
 
         public void SetPixels(Color[] colors)
         {
@@ -726,6 +706,5 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
     }
 }

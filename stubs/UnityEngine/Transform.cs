@@ -50,8 +50,6 @@ namespace UnityEngine
             Vector3 local = parentTransform == null ? position : parentTransform.InverseTransformPoint(position);
             return Divide(Quaternion.Inverse(localRotation) * (local - localPosition), localScale);
         }
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
         public Vector3 TransformVector(Vector3 vector)
         {
             Vector3 local = localRotation * Vector3.Scale(localScale, vector);
@@ -104,7 +102,6 @@ namespace UnityEngine
             for (Transform t = this; t != null; t = t.parentTransform) if (t == parent) return true;
             return false;
         }
-        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             if (parentTransform == null) return;
@@ -112,7 +109,6 @@ namespace UnityEngine
             parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
         }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         // AddComponent<RectTransform> swaps the plain Transform for a RectTransform in place.
         internal RectTransform BecomeRect()
