@@ -66,7 +66,12 @@ namespace UnityEngine
             if (component is Behaviour b && b.isActiveAndEnabled) Send(b, "OnEnable");
         }
 
-        static int Order(Type type) => type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static int Order(Type type)
+        {
+            if (!orders.TryGetValue(type, out int order)) orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         static MonoBehaviour[] Behaviours() =>
             Components.OfType<MonoBehaviour>().OrderBy(b => Order(b.GetType())).ToArray();
@@ -81,12 +86,15 @@ namespace UnityEngine
             InputSystem.InputState.BeginFrame();
             foreach (MonoBehaviour b in Behaviours())
                 if (!b.started && b.isActiveAndEnabled) { b.started = true; Send(b, "Start"); }
-            foreach (MonoBehaviour b in Behaviours()) if (b.started && b.isActiveAndEnabled) Send(b, "Update");
+            // Behaviours added after the Start pass are not started, so one ordered list serves
+            // both Update and LateUpdate.
+            MonoBehaviour[] behaviours = Behaviours();
+            foreach (MonoBehaviour b in behaviours) if (b.started && b.isActiveAndEnabled) Send(b, "Update");
             foreach (Coroutine c in Coroutines.ToArray())
                 if (!c.Done && c.Ready)
                     try { c.Advance(); }
                     catch (Exception e) { c.Stop(); Errors.Add(e); Debug.LogError(e); }
-            foreach (MonoBehaviour b in Behaviours()) if (b.started && b.isActiveAndEnabled) Send(b, "LateUpdate");
+            foreach (MonoBehaviour b in behaviours) if (b.started && b.isActiveAndEnabled) Send(b, "LateUpdate");
             UI.Graphic.RebuildDirtyGraphics();
             FlushDestroys();
         }
