@@ -176,8 +176,6 @@ namespace ChiikawaAdventure
             {
                 State.Changed += OnStateChanged;
             }
-
-            Notice("치이카와의 작은 하루가 시작됐어요. 자동 토벌로 꾸준히 성장해요!");
         }
 
         void EnsureInput()

@@ -55,8 +55,8 @@ namespace ChiikawaAdventure.Tests
             Boot();
 
             Assert.Equal(1234, State.Money);
-            // The UI's own greeting replaces this notice on screen at its Start, so it is read from the state.
             Assert.Equal("이전 자동 저장을 복구했어요.", State.LastNotice);
+            Assert.True(Shows("이전 자동 저장을 복구했어요."));
         }
 
         [Fact]
@@ -75,6 +75,7 @@ namespace ChiikawaAdventure.Tests
             ChiikawaBalance.IdleRewards(JobKind.Hunt, out double idleMoney, out _, out _);
             Assert.Equal(before + idleMoney * 600, State.Money);
             Assert.StartsWith("다시 만나 반가워요! 60분 동안의", State.LastNotice);
+            Assert.True(Shows("다시 만나 반가워요! 60분 동안의"));
             Assert.True(Shows("돈 1,200원"));
         }
 
