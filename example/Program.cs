@@ -27,7 +27,7 @@ static class Program
                 {
                     case "wait": HostDriver.Wait(Number(rest)); break;
                     case "press": HostDriver.Press(Enum.Parse<Key>(rest, true)); break;
-                    case "hold": HostDriver.Hold(Enum.Parse<Key>(args[0], true), Number(args[1])); break;
+                    case "hold": Hold(Array.ConvertAll(args[0].Split('+'), key => Enum.Parse<Key>(key, true)), Number(args[1])); break;
                     case "click": if (!HostDriver.ClickLabel(rest)) Console.WriteLine("no visible text reads " + rest); break;
                     case "clickat": HostDriver.ClickAt(new Vector2(Number(args[0]), Number(args[1])), args.Length > 2 ? int.Parse(args[2]) : 0); break;
                     case "clickobject": if (!HostDriver.ClickObject(rest)) Console.WriteLine("no visible object is named " + rest); break;
@@ -35,12 +35,21 @@ static class Program
                     case "scroll": HostDriver.Scroll(Number(rest)); break;
                     case "screen": PrintScreen(); break;
                     case "quit": HostDriver.Shutdown(); return;
-                    default: Console.WriteLine("commands: wait <s>, press <Key>, hold <Key> <s>, click <label>, clickat <x> <y> [button], clickobject <name>, drag <x1> <y1> <x2> <y2> [button], scroll <notches>, screen, quit"); break;
+                    default: Console.WriteLine("commands: wait <s>, press <Key>, hold <Key>[+<Key>...] <s>, click <label>, clickat <x> <y> [button], clickobject <name>, drag <x1> <y1> <x2> <y2> [button], scroll <notches>, screen, quit"); break;
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("bad command: " + line + " (" + e.Message + ")"); }
         }
         HostDriver.Shutdown();
+    }
+
+    // Holds the keys together for the given time, then releases them.
+    static void Hold(Key[] keys, float seconds)
+    {
+        foreach (Key key in keys) HostDriver.KeyDown(key);
+        HostDriver.Wait(seconds);
+        foreach (Key key in keys) HostDriver.KeyUp(key);
+        HostDriver.Frame();
     }
 
     static void PrintScreen()
