@@ -27,7 +27,7 @@ static class Program
                 {
                     case "wait": HostDriver.Wait(Number(rest)); break;
                     case "press": HostDriver.Press(Enum.Parse<Key>(rest, true)); break;
-                    case "hold": Hold(Array.ConvertAll(args[0].Split('+'), key => Enum.Parse<Key>(key, true)), Number(args[1])); break;
+                    case "hold": HostDriver.Hold(Array.ConvertAll(args[0].Split('+'), key => Enum.Parse<Key>(key, true)), Number(args[1])); break;
                     case "click": if (!HostDriver.ClickLabel(rest)) Console.WriteLine("no visible text reads " + rest); break;
                     case "clickat": HostDriver.ClickAt(new Vector2(Number(args[0]), Number(args[1])), args.Length > 2 ? int.Parse(args[2]) : 0); break;
                     case "clickobject": if (!HostDriver.ClickObject(rest)) Console.WriteLine("no visible object is named " + rest); break;
@@ -41,15 +41,6 @@ static class Program
             catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("bad command: " + line + " (" + e.Message + ")"); }
         }
         HostDriver.Shutdown();
-    }
-
-    // Holds the keys together for the given time, then releases them.
-    static void Hold(Key[] keys, float seconds)
-    {
-        foreach (Key key in keys) HostDriver.KeyDown(key);
-        HostDriver.Wait(seconds);
-        foreach (Key key in keys) HostDriver.KeyUp(key);
-        HostDriver.Frame();
     }
 
     static void PrintScreen()

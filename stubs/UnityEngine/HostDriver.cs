@@ -33,7 +33,15 @@ namespace UnityEngine
         public static void KeyDown(Key key) => InputState.SetKey(key, true);
         public static void KeyUp(Key key) => InputState.SetKey(key, false);
         public static void Press(Key key) { KeyDown(key); Frame(); KeyUp(key); Frame(); }
-        public static void Hold(Key key, float seconds, float frame = FrameSeconds) { KeyDown(key); Wait(seconds, frame); KeyUp(key); Frame(); }
+        public static void Hold(Key key, float seconds, float frame = FrameSeconds) => Hold(new[] { key }, seconds, frame);
+        // Holds the keys together for the given time, then releases them.
+        public static void Hold(Key[] keys, float seconds, float frame = FrameSeconds)
+        {
+            foreach (Key key in keys) KeyDown(key);
+            Wait(seconds, frame);
+            foreach (Key key in keys) KeyUp(key);
+            Frame();
+        }
 
         public static void MoveMouse(Vector2 screenPosition) { InputState.SetMousePosition(screenPosition); Frame(); }
         public static void MouseDown(int button = 0) { InputState.SetMouseButton(button, true); Frame(); }
