@@ -158,7 +158,7 @@ namespace ChiikawaAdventure
             if (groundShadow != null)
             {
                 groundShadow.color = new UnityEngine.Color(1f, 1f, 1f, motionGrounded ? 1f : 0.5f);
-                groundShadow.transform.localPosition = new UnityEngine.Vector3(0f, 0.022f - bounce, 0f);
+                groundShadow.transform.localPosition = UnityEngine.Vector3.up * 0.022f;
             }
         }
     }
