@@ -75,9 +75,9 @@ namespace ChiikawaAdventure {
         public virtual float ViewPitch { get { return 47f; } }
         public virtual bool AllowMovement { get { return true; } }
 
-        public double EarnedMoney { get; private set; }
-        public double EarnedExperience { get; private set; }
-        public double EarnedKnowledge { get; private set; }
+        public double EarnedMoney { get; protected set; }
+        public double EarnedExperience { get; protected set; }
+        public double EarnedKnowledge { get; protected set; }
         public virtual string Detail { get { return ""; } }
         public virtual bool CanAct(int index) { return !Finished; }
         public virtual bool UsesHold(int index) { return false; }

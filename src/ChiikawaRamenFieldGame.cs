@@ -177,6 +177,8 @@ namespace ChiikawaAdventure
             // The one-time setup below runs only while begun is false; End clears it.
             if (begun) return;
             begun = true;
+            // A new shift starts from a full clock and empty scores.
+            elapsed = 0f; orderNumber = 0; Finished = false; Result = ""; OrdersCompleted = MissedCustomers = Combo = BestCombo = LastStars = TotalStars = BurnedNoodles = 0; EarnedMoney = EarnedExperience = EarnedKnowledge = 0;
             // unchecked lets the multiplication wrap instead of throwing under overflow checking.
             // Mixing the tick count with a fresh Guid hash gives each shift different gauge speeds
             // and starts.
@@ -192,7 +194,10 @@ namespace ChiikawaAdventure
                 Player.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
                 if (Player.VisualRoot) Player.VisualRoot.rotation = Quaternion.Euler(0f, 180f, 0f);
             }
-            BuildStation();
+            // End only hides the station, so a later shift shows it again instead of building a
+            // second one.
+            if (guests.Count > 0) foreach (Transform child in transform) child.gameObject.SetActive(true);
+            else BuildStation();
             NextCustomer();
             UpdateVisuals(0f);
         }

@@ -81,8 +81,11 @@ namespace ChiikawaAdventure
         public override void Begin(ChiikawaIdleWorld world, ChiikawaIdleState state, ChiikawaPlayer player)
         {
             base.Begin(world, state, player);
+            // A Begin after the round has finished starts a fresh 30-second round in the same
+            // garden.
+            if (Finished) { remaining = RoundSeconds; PulledCount = Mistakes = Combo = BestCombo = 0; EarnedMoney = EarnedExperience = EarnedKnowledge = 0; Finished = false; Result = ""; }
             // base.Begin runs on every call, but the garden is built only once, so a repeat Begin
-            // keeps the existing plants and score.
+            // during a round keeps the existing plants and score.
             if (begun) return;
             begun = true;
             // Fixed seed, so the random choices for regrown plants follow the same sequence in

@@ -60,6 +60,17 @@ namespace ChiikawaAdventure.Tests
             Assert.True(Shows("활동 완료 · 이번에 모은 보상"));
             Assert.True(Shows("정원 돌보기 완료! 잡초 1개 · 실수 1회"));
             Assert.True(Shows("+4원"));
+
+            // Begun again after the round, the same garden plays a fresh 30-second round.
+            var garden = Object.FindFirstObjectByType<ChiikawaWeedFieldGame>();
+            garden.End();
+            garden.Begin(ChiikawaIdleWorld.Instance, State, Player);
+            HostDriver.Wait(0.2f, 0.05f);
+            Assert.True(Shows("30초 남음"));
+            Assert.True(Shows("뽑은 잡초 0  ·  실수 0"));
+            Assert.True(Shows("획득  돈 +0 · 경험치 +0"));
+            HostDriver.Wait(30f, 0.08f);
+            Assert.True(Shows("정원 돌보기 완료! 잡초 0개 · 실수 0회"));
             Click("자유 활동으로");
             HostDriver.Wait(0.3f, 0.05f);
             Assert.False(Shows("활동 완료"));
@@ -111,6 +122,20 @@ namespace ChiikawaAdventure.Tests
             Assert.True(Shows("주문과 토핑이 달랐어요"));
             Assert.True(Shows("완성 1그릇"));
             Assert.Equal(money, State.Money);
+
+            // After the shift, End and a new Begin on the same stand start a full shift with an
+            // empty score and the one queue of three guests.
+            var ramen = Object.FindFirstObjectByType<ChiikawaRamenFieldGame>();
+            int parts = ramen.transform.childCount;
+            HostDriver.Wait(ramen.TimeRemaining + 0.5f, 0.08f);
+            Assert.True(Shows("교대 완료! 1그릇"));
+            ramen.End();
+            ramen.Begin(ChiikawaIdleWorld.Instance, State, Player);
+            HostDriver.Wait(0.2f, 0.05f);
+            Assert.True(Shows("70초 남음"));
+            Assert.True(Shows("주문: 계란 라멘 · 선택: 계란"));
+            Assert.True(Shows("완성 0그릇 · 0콤보"));
+            Assert.Equal((3, parts), (ramen.GuestOrderCount, ramen.transform.childCount));
         }
 
         [Fact]
