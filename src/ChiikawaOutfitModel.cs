@@ -378,7 +378,7 @@ namespace ChiikawaAdventure
                 float t=Mathf.InverseLerp(bottom,top,y);return padding+.017f+flare*(1-t)*(1-t);
             }
             if(themedDesign<=3)return Ease(.16f,.60f,.059f,.020f);
-            if(themedDesign==4||themedDesign==9)return Ease(.15f,.60f,.065f,.025f);
+            if(themedDesign==4||themedDesign==9)return Ease(themedDesign==4?.15f:.16f,.60f,.065f,.025f);
             if(themedDesign<=7){
                 float off=Ease(.30f,.60f,.059f,.018f);
                 // Below the waist the flared skirt widens the surface.
@@ -450,7 +450,7 @@ namespace ChiikawaAdventure
             Sleeve(cloth,cream,.095f,.14f,true);
             // y waves by ±.012 eight times around the hem to form the scallops. The radius adds
             // the themed surface offset so the piping sits on the skirt.
-            var v=new List<Vector3>();for(int i=0;i<=96;i++){float a=i*Mathf.PI*2/96,y=.19f+Mathf.Cos(a*8)*.012f;var b=Body(y);float r=ThemedSurfaceOffset(y)+.002f;v.Add(new Vector3((b.x+r)*Mathf.Cos(a),y,(b.y+r)*Mathf.Sin(a)));}
+            var v=new List<Vector3>();for(int i=0;i<=96;i++){float a=i*Mathf.PI*2/96,y=.19f+Mathf.Cos(a*8)*.012f;var b=Body(y);float r=ThemedSurfaceOffset(y)+.002f;float p=BodySectionPower(y);v.Add(new Vector3((b.x+r)*SignedPower(Mathf.Cos(a),p),y,(b.y+r)*SignedPower(Mathf.Sin(a),p)));}
             Tube(transform,"Soft scalloped fairy hem piping",v,.018f,cream,8);
             foreach(int s in new[]{-1,1}){
                 Patch("Rounded white fairy collar",new[]{new Vector2(0,.59f),new Vector2(s*.37f,.55f),new Vector2(s*.29f,.48f),new Vector2(s*.1f,.49f)},cream,.075f,false,.022f);
@@ -480,7 +480,7 @@ namespace ChiikawaAdventure
             Shell("Honey brown reindeer suit",.16f,.60f,cloth,.065f,.025f);Sleeve(cloth,belly,.15f,.15f);
             var oval=new Vector2[28];for(int i=0;i<oval.Length;i++){float a=i*Mathf.PI*2/oval.Length;oval[i]=new Vector2(Mathf.Cos(a)*.28f,.39f+Mathf.Sin(a)*.20f);}
             Patch("Reindeer light oval chest",oval,belly,.075f,false,.020f);ThemeFrontBow(.56f,gold);
-            foreach(int s in new[]{-1,1})for(int i=0;i<3;i++)Sphere(transform,"Small reindeer back spot",new Vector3(s*(.20f+i*.06f),.57f-i*.065f,-Z(s*(.22f),.57f-i*.065f,.082f)),new Vector3(.045f,.055f,.02f),belly,false);
+            foreach(int s in new[]{-1,1})for(int i=0;i<3;i++)Sphere(transform,"Small reindeer back spot",new Vector3(s*(.20f+i*.06f),.57f-i*.065f,-Z(s*(.20f+i*.06f),.57f-i*.065f,.082f)),new Vector3(.045f,.055f,.02f),belly,false);
             Sphere(transform,"Little reindeer tail",new Vector3(0,.32f,-Z(0,.32f,.11f)),new Vector3(.18f,.15f,.2f),belly,false);
         }
         void ThemeFrontBow(float y,Material material)

@@ -47,7 +47,7 @@ namespace ChiikawaAdventure
                 float t = seconds % 2f, envelope = Mathf.Exp(-t * 3.2f) * Mathf.Clamp01(t * 30f);
                 float chime = Mathf.Sin(Mathf.PI * 2f * melody[note] * seconds) * envelope * .055f;
                 float breeze = Mathf.Pow(Mathf.Max(0f, Mathf.Sin(seconds * 1.7f)), 22f);
-                float wind = Mathf.Sin(seconds * Mathf.PI * 2f * (2100f + Mathf.Sin(seconds * 38f) * 180f)) * breeze * .014f;
+                float wind = Mathf.Sin(Mathf.PI * 2f * (2100f * seconds - Mathf.Cos(seconds * 38f) * 180f / 38f)) * breeze * .014f;
                 pcm[index] = noise * .16f + chime + wind;
             }
             AudioClip clip = AudioClip.Create("Meadow breeze & soft chimes", pcm.Length, 1, 16000, false);
