@@ -36,6 +36,14 @@ namespace ChiikawaAdventure.Tests
                 .Where(p => p.Find(kind) != null).OrderBy(p => Vector3.Distance(p.position, Player.transform.position)).First().position;
         }
 
+        // Ends the minigame and begins the same component again, as a replay on it would.
+        static void BeginAgain(ChiikawaFieldGame game)
+        {
+            game.End();
+            game.Begin(ChiikawaIdleWorld.Instance, State, Player);
+            HostDriver.Wait(0.2f, 0.05f);
+        }
+
         [Fact]
         public void WeedingPaysForWeedsCostsTimeForFlowersAndEndsWithResultCard()
         {
@@ -63,9 +71,7 @@ namespace ChiikawaAdventure.Tests
 
             // Begun again after the round, the same garden plays a fresh 30-second round.
             var garden = Object.FindFirstObjectByType<ChiikawaWeedFieldGame>();
-            garden.End();
-            garden.Begin(ChiikawaIdleWorld.Instance, State, Player);
-            HostDriver.Wait(0.2f, 0.05f);
+            BeginAgain(garden);
             Assert.True(Shows("30초 남음"));
             Assert.True(Shows("뽑은 잡초 0  ·  실수 0"));
             Assert.True(Shows("획득  돈 +0 · 경험치 +0"));
@@ -129,9 +135,7 @@ namespace ChiikawaAdventure.Tests
             int parts = ramen.transform.childCount;
             HostDriver.Wait(ramen.TimeRemaining + 0.5f, 0.08f);
             Assert.True(Shows("교대 완료! 1그릇"));
-            ramen.End();
-            ramen.Begin(ChiikawaIdleWorld.Instance, State, Player);
-            HostDriver.Wait(0.2f, 0.05f);
+            BeginAgain(ramen);
             Assert.True(Shows("70초 남음"));
             Assert.True(Shows("주문: 계란 라멘 · 선택: 계란"));
             Assert.True(Shows("완성 0그릇 · 0콤보"));

@@ -51,8 +51,6 @@ namespace ChiikawaAdventure.Tests
             Assert.Equal(0.035f, art.transform.localPosition.y, 3);
             // The shadow is the sprite's sibling, so it stays on the ground under the lifted sprite.
             Assert.Equal(0.022f, shadow.transform.localPosition.y, 3);
-            // The shadow is the sprite's sibling, so it stays on the ground under the lifted sprite.
-            Assert.Equal(0.022f, shadow.transform.localPosition.y, 3);
 
             for (int i = 0; i < 10; i++) { paper.SetMotion(0f, true); HostDriver.Frame(0.05f); }
             Assert.Equal(1f, shadow.color.a);
