@@ -194,8 +194,7 @@ namespace ChiikawaAdventure
             // handle the same events.
             foreach (BaseInputModule module in system.GetComponents<BaseInputModule>())
             {
-                Behaviour behaviour = module;
-                behaviour.enabled = module is InputSystemUIInputModule;
+                module.enabled = module is InputSystemUIInputModule;
             }
 
             InputSystemUIInputModule input = system.GetComponent<InputSystemUIInputModule>();
@@ -445,9 +444,8 @@ namespace ChiikawaAdventure
         {
             foreach (Transform child in body)
             {
-                Component component = child;
-                component.gameObject.SetActive(false);
-                Destroy(component.gameObject);
+                child.gameObject.SetActive(false);
+                Destroy(child.gameObject);
             }
             answerLabels = null;
             answerButtons = null;
@@ -668,8 +666,8 @@ namespace ChiikawaAdventure
                 "\n" + ItemPriceText(item) + "\n공격 +" + ChiikawaBalance.Format(item.AttackBonus) + "  ·  지식 +" + ChiikawaBalance.Format(item.KnowledgeBonus) +
                 "\n같은 확률 1/" + ItemPoolCount(item) + "\n" + (wearing ? "현재 캐릭터 착용 모습" : "아이템 단독 확대");
             catalogStatus.text = OwnsItem(item.Id) ? "이미 보유한 아이템이에요" : "아직 보유하지 않은 아이템이에요";
-            if (catalogOnlyButton) ((Selectable)catalogOnlyButton).targetGraphic.color = wearing ? Paper : Pink;
-            if (catalogWearButton) ((Selectable)catalogWearButton).targetGraphic.color = wearing ? Pink : Paper;
+            if (catalogOnlyButton) catalogOnlyButton.targetGraphic.color = wearing ? Paper : Pink;
+            if (catalogWearButton) catalogWearButton.targetGraphic.color = wearing ? Pink : Paper;
         }
 
         void RotateCatalog(float degrees)
@@ -1625,11 +1623,10 @@ namespace ChiikawaAdventure
             }
             // count multiplies the per-pull reward. Weeding results pass the number of bad weeds
             // pulled.
-            double total = count;
             List<string> parts = new List<string>();
-            if (money > 0) parts.Add("돈 " + ChiikawaBalance.Format(money * total));
-            if (exp > 0) parts.Add("경험치 " + ChiikawaBalance.Format(exp * total));
-            if (knowledge > 0) parts.Add("지식 " + ChiikawaBalance.Format(knowledge * total));
+            if (money > 0) parts.Add("돈 " + ChiikawaBalance.Format(money * count));
+            if (exp > 0) parts.Add("경험치 " + ChiikawaBalance.Format(exp * count));
+            if (knowledge > 0) parts.Add("지식 " + ChiikawaBalance.Format(knowledge * count));
             return string.Join(" · ", parts);
         }
 
