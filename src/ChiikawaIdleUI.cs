@@ -467,7 +467,7 @@ namespace ChiikawaAdventure
 
             if (shopTab == "Characters")
             {
-                for (int index = 0; index < 8; index++)
+                for (int index = 0; index < ChiikawaBalance.CharacterCount; index++)
                 {
                     int character = index;
                     bool unlocked = State.IsUnlocked(index);
@@ -833,7 +833,7 @@ namespace ChiikawaAdventure
 
             Label("함께하는 친구", body, new Vector2(508, -2), new Vector2(955, 35), 25, Ink, true);
             List<int> unlocked = new List<int>();
-            for (int index = 0; index < 8; index++) if (State.IsUnlocked(index)) unlocked.Add(index);
+            for (int index = 0; index < ChiikawaBalance.CharacterCount; index++) if (State.IsUnlocked(index)) unlocked.Add(index);
             for (int index = 0; index < unlocked.Count; index++)
             {
                 int character = unlocked[index];
@@ -1441,11 +1441,11 @@ namespace ChiikawaAdventure
             }
             else
             {
-                Notice("정답은 '" + correctAnswer + "'예요. " + State.RestQuizAnswered + "/" + 3 + "문항을 풀었어요.");
+                Notice("정답은 '" + correctAnswer + "'예요. " + State.RestQuizAnswered + "/" + ChiikawaBalance.RestQuizQuestionCount + "문항을 풀었어요.");
             }
-            if (State.RestQuizAnswered == 3)
+            if (State.RestQuizAnswered == ChiikawaBalance.RestQuizQuestionCount)
             {
-                Notice("퀴즈 " + State.RestQuizCorrect + "/" + 3 +
+                Notice("퀴즈 " + State.RestQuizCorrect + "/" + ChiikawaBalance.RestQuizQuestionCount +
                     " 정답!" + (luckyMoney > 0 ? " 행운돈 " + luckyMoney + "원 획득!" : " 다음 시간에 다시 도전해요."));
             }
             RefreshDrinkCooldown(true);
@@ -1477,7 +1477,7 @@ namespace ChiikawaAdventure
                 }
             }
             drinkShowingSession = sessionActive;
-            int questionCount = 3;
+            int questionCount = ChiikawaBalance.RestQuizQuestionCount;
             if (activityTitle)
             {
                 activityTitle.text = sessionActive
