@@ -1239,7 +1239,7 @@ namespace ChiikawaAdventure
             }
             // Tops the board up to min(3, plot count) bad weeds by turning random good plots bad.
             // It stops early if no good plots remain.
-            for (int safety = Mathf.Min(3, weedButtons.Count); badCount < safety && safePlots.Count > 0; badCount++)
+            for (int minimumBad = Mathf.Min(3, weedButtons.Count); badCount < minimumBad && safePlots.Count > 0; badCount++)
             {
                 int pick = UnityEngine.Random.Range(0, safePlots.Count);
                 int plot = safePlots[pick];
@@ -1600,10 +1600,10 @@ namespace ChiikawaAdventure
             previewImage.raycastTarget = false;
             EnsurePreview();
             Label(title, overview, new Vector2(18, -251), new Vector2(369, 69), 28, Ink, true, TextAnchor.MiddleCenter);
-            Text description3d = Label(description, overview, new Vector2(24, -361), new Vector2(357, 199), 22, Muted, false, TextAnchor.MiddleCenter);
+            Text descriptionLabel = Label(description, overview, new Vector2(24, -361), new Vector2(357, 199), 22, Muted, false, TextAnchor.MiddleCenter);
             // The bonus shown follows the open panel; any other panel falls back to Hunt.
             Label("자격증 보상 +" + State.RewardBonus(CurrentPanel == "Weed" ? JobKind.Weed : CurrentPanel == "Ramen" ? JobKind.Work : CurrentPanel == "Drink" ? JobKind.Drink : JobKind.Hunt), overview, new Vector2(24, -590), new Vector2(357, 37), 26, Green, true, TextAnchor.MiddleCenter);
-            return description3d;
+            return descriptionLabel;
         }
 
         void GiveActiveReward(JobKind job)
