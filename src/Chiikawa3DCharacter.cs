@@ -245,22 +245,22 @@ namespace ChiikawaAdventure
             // Weld the normals along the wrap-around seam and point the poles
             // straight back and forward, so the fur shading stays continuous.
             plush.RecalculateNormals();
-            var analyticNormals = plush.normals;
+            var normals = plush.normals;
             for (int level = 0; level <= rings; level++)
             {
                 int start = level * (ring + 1);
                 int seam = start + ring;
-                Vector3 sum = analyticNormals[start] + analyticNormals[seam];
+                Vector3 sum = normals[start] + normals[seam];
                 Vector3 welded = sum.normalized;
-                analyticNormals[start] = analyticNormals[seam] = welded;
+                normals[start] = normals[seam] = welded;
                 // The pole rings collapse to one point, so their normals are set to the axis
                 // directly. Level 0 lies at negative z.
                 if (level == 0 || level == rings)
                     for (int i = 0; i <= ring; i++)
-                        analyticNormals[start + i] = level == 0
+                        normals[start + i] = level == 0
                             ? Vector3.back : Vector3.forward;
             }
-            plush.normals = analyticNormals;
+            plush.normals = normals;
             plush.RecalculateBounds();
             meshes.Add(plush);
             var go = new GameObject(name);
@@ -504,11 +504,11 @@ namespace ChiikawaAdventure
                 {
                     // Cluster vertices polar, not equatorially. This keeps the
                     // shoulder sections dense enough for smooth seam shading.
-                    float u = Mathf.Lerp(BodyBottom, CrownHeight,
+                    float elevation = Mathf.Lerp(BodyBottom, CrownHeight,
                         .5f - .5f * Mathf.Cos(Mathf.PI * j / latitude));
                     float angle = Mathf.PI * 2f * i / longitude;
-                    vertices.Add(BodyPoint(u, angle));
-                    normals.Add(BodyNormal(u, angle));
+                    vertices.Add(BodyPoint(elevation, angle));
+                    normals.Add(BodyNormal(elevation, angle));
                     uv.Add(new Vector2(i / (float)longitude, j / (float)latitude));
                     if (i == longitude || j == latitude) continue;
                     int a = j * (longitude + 1) + i;
@@ -554,14 +554,14 @@ namespace ChiikawaAdventure
 
             // An ellipsoidal hip pole gives each batch one identical flattened
             // foot point and removes the rounded floor seen on a flat cap.
-            var immutableBack = new Vector2(FaceRadii.x / .76f, FaceRadii.y / .48f);
+            var speciesScale = new Vector2(FaceRadii.x / .76f, FaceRadii.y / .48f);
             if (y <= SilhouetteLevels[0])
             {
                 float v = (y - SilhouetteLevels[0]) / (BodyBottom - SilhouetteLevels[0]);
                 float h = Mathf.Sqrt(Mathf.Max(0f, 1f - v * v));
                 // These 0.43 and 0.29 must stay equal to the first SilhouetteRadii entry, or the
                 // hip pole and the spline disagree at y = -0.5.
-                return new Vector2(0.43f * immutableBack.x, 0.29f * immutableBack.y) * h;
+                return new Vector2(0.43f * speciesScale.x, 0.29f * speciesScale.y) * h;
             }
 
             int segment = 0;
@@ -579,7 +579,7 @@ namespace ChiikawaAdventure
                 + (s3 - 2f * s2 + s) * span * SilhouetteSlopes[segment]
                 + (-2f * s3 + 3f * s2) * SilhouetteRadii[segment + 1]
                 + (s3 - s2) * span * SilhouetteSlopes[segment + 1];
-            return Vector2.Scale(r, immutableBack);
+            return Vector2.Scale(r, speciesScale);
         }
 
         /// <summary>
@@ -1335,11 +1335,11 @@ namespace ChiikawaAdventure
             if (!clothes||!hat||!weapon||!accessories||!capeSlot) return;
             var state=ChiikawaIdleState.Instance;
             EquipmentItem outfit=EquipmentForSlot(ItemKind.Outfit,state), headgear=EquipmentForSlot(ItemKind.Hat,state),
-                bear=EquipmentForSlot(ItemKind.Weapon,state), prop=EquipmentForSlot(ItemKind.Accessory,state),
+                weaponItem=EquipmentForSlot(ItemKind.Weapon,state), prop=EquipmentForSlot(ItemKind.Accessory,state),
                 cape=EquipmentForSlot(ItemKind.Cape,state);
             // Each slot has its own placeholder, so an empty slot still adds a distinct part to
             // the key. The rebuild runs only when this combined hash changes.
-            int hash=((outfit?.Id??"none")+"|"+(headgear?.Id??"hat")+"|"+(bear?.Id??"bear")+"|"+(prop?.Id??"prop")+"|"+(cape?.Id??"cape")).GetHashCode();
+            int hash=((outfit?.Id??"none")+"|"+(headgear?.Id??"hat")+"|"+(weaponItem?.Id??"bear")+"|"+(prop?.Id??"prop")+"|"+(cape?.Id??"cape")).GetHashCode();
             if (hash==equippedHash) return;
             equippedHash=hash;
             // The ears return to their rest transforms before the gear is rebuilt, so a covered
@@ -1355,8 +1355,8 @@ namespace ChiikawaAdventure
             Empty(clothes); Empty(hat); Empty(weapon); Empty(accessories); Empty(capeSlot);
             if (outfit != null) ChiikawaOutfitModel.Build(clothes,outfit);
             if (headgear != null) ChiikawaHatModel.Build(hat,headgear);
-            // The weapon builder is always called, even when bear is null.
-            ChiikawaWeaponModel.Build(weapon,bear);
+            // The weapon builder is always called, even when weaponItem is null.
+            ChiikawaWeaponModel.Build(weapon,weaponItem);
             if (prop != null) ChiikawaAccessoryModel.Build(accessories,prop);
             if (cape != null) ChiikawaCapeModel.Build(capeSlot,cape);
         }
