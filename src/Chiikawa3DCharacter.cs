@@ -250,8 +250,7 @@ namespace ChiikawaAdventure
             {
                 int start = level * (ring + 1);
                 int seam = start + ring;
-                Vector3 sum = normals[start] + normals[seam];
-                Vector3 welded = sum.normalized;
+                Vector3 welded = (normals[start] + normals[seam]).normalized;
                 normals[start] = normals[seam] = welded;
                 // The pole rings collapse to one point, so their normals are set to the axis
                 // directly. Level 0 lies at negative z.
