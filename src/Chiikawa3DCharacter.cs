@@ -225,7 +225,7 @@ namespace ChiikawaAdventure
                     // Both poles collapse onto the centre; the middle has one
                     // wide convex lobe. The back is curved like the front so a
                     // temple turn shows a rounded side instead of a cut plane.
-                    float u = -1.5707963f + 3.1415927f * r / rings;
+                    float u = -1.5707963f + Mathf.PI * r / rings;
                     // Max(0) keeps float error in cos near ±π/2 from feeding a negative base into
                     // a fractional power, which gives NaN. The poles are forced to exactly zero.
                     // With the 0.32 exponent the sides swell fast: the first ring in from each
