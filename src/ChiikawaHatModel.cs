@@ -603,7 +603,7 @@ namespace ChiikawaAdventure
             // The hood is an ellipsoid with semi-axes 0.83, 0.72 and 0.56, centred at y -0.58.
             // Angles below cutoffAngle are cut away, which opens the face where z exceeds 0.56 ×
             // cos 0.93, about 0.335.
-            const float faceDepth=.83f,faceVertical=.72f,outerExtra=.028f,faceBottom=-.58f,cutoffAngle=.93f;
+            const float halfWidth=.83f,halfHeight=.72f,outerExtra=.028f,centerY=-.58f,cutoffAngle=.93f;
             const int shellRows=26,columns=88;
             List<Vector3> points=new List<Vector3>();List<int> tris=new List<int>();
             for(int layer=0;layer<2;layer++)
@@ -613,7 +613,7 @@ namespace ChiikawaAdventure
                 // down runs from the face cut to π, where every column meets at the back pole. The
                 // second layer is 0.028 smaller on each axis and forms the inner wall.
                 float az=column*Mathf.PI*2f/columns,down=Mathf.Lerp(cutoffAngle,Mathf.PI,row/(float)shellRows),offset=layer*outerExtra;
-                points.Add(new Vector3((faceDepth-offset)*Mathf.Sin(down)*Mathf.Cos(az),faceBottom+(faceVertical-offset)*Mathf.Sin(down)*Mathf.Sin(az),(.56f-offset)*Mathf.Cos(down)));
+                points.Add(new Vector3((halfWidth-offset)*Mathf.Sin(down)*Mathf.Cos(az),centerY+(halfHeight-offset)*Mathf.Sin(down)*Mathf.Sin(az),(.56f-offset)*Mathf.Cos(down)));
                 // The two layers use opposite windings, so each wall faces away from the gap
                 // between them.
                 if(row!=shellRows&&column!=columns){int a=layer*(shellRows+1)*(columns+1)+row*(columns+1)+column,b=a+columns+1;tris.AddRange(layer==0?new[]{a,b,a+1,a+1,b,b+1}:new[]{a,a+1,b,a+1,b+1,b});}
@@ -628,7 +628,7 @@ namespace ChiikawaAdventure
             var edgeRing=new List<Vector3>();
             // The binding follows the outer layer's face opening, pushed 0.012 forward so it sits
             // over the rim.
-            for(int i=0;i<=columns;i++){float a=i*Mathf.PI*2f/columns;edgeRing.Add(new Vector3(faceDepth*Mathf.Sin(cutoffAngle)*Mathf.Cos(a),faceBottom+faceVertical*Mathf.Sin(cutoffAngle)*Mathf.Sin(a),.56f*Mathf.Cos(cutoffAngle)+.012f));}
+            for(int i=0;i<=columns;i++){float a=i*Mathf.PI*2f/columns;edgeRing.Add(new Vector3(halfWidth*Mathf.Sin(cutoffAngle)*Mathf.Cos(a),centerY+halfHeight*Mathf.Sin(cutoffAngle)*Mathf.Sin(a),.56f*Mathf.Cos(cutoffAngle)+.012f));}
             Tube(transform,"Thick sewn oval face binding",edgeRing,fluffy?.035f:.018f,binding,10);
             // Stopping before the last ring point skips its duplicate of point 0. With 88 columns
             // this places 22 tufts.
@@ -640,7 +640,7 @@ namespace ChiikawaAdventure
                 // 2.45 is close to π − 0.69, so the two seams mirror each other across x. They sit
                 // a quarter of outerExtra outside the outer wall, which keeps them on top of it.
                 var seam=new List<Vector3>();float az=side<0?2.45f:.69f;
-                for(int s=0;s<=20;s++){float down=Mathf.Lerp(cutoffAngle,2.65f,s/20f);seam.Add(new Vector3((faceDepth+outerExtra*.25f)*Mathf.Sin(down)*Mathf.Cos(az),faceBottom+(faceVertical+outerExtra*.25f)*Mathf.Sin(down)*Mathf.Sin(az),(.56f+outerExtra*.25f)*Mathf.Cos(down)));}
+                for(int s=0;s<=20;s++){float down=Mathf.Lerp(cutoffAngle,2.65f,s/20f);seam.Add(new Vector3((halfWidth+outerExtra*.25f)*Mathf.Sin(down)*Mathf.Cos(az),centerY+(halfHeight+outerExtra*.25f)*Mathf.Sin(down)*Mathf.Sin(az),(.56f+outerExtra*.25f)*Mathf.Cos(down)));}
                 Tube(transform,"Hood curved panel seam",seam,.0045f,binding,6);
             }
         }
@@ -695,13 +695,13 @@ namespace ChiikawaAdventure
                     // hood fabric.
                     MeshRenderer renderer=coveredEar.AddComponent<MeshRenderer>();Material[] materials=new Material[copied.subMeshCount];for(int i=0;i<materials.Length;i++)materials[i]=cloth;renderer.sharedMaterials=materials;
                 }
-                var ring=new List<Vector3>();Bounds bounds=default;bool first=false;
+                var ring=new List<Vector3>();Bounds bounds=default;bool hasBounds=false;
                 // Bounds are measured in pocket space, since the copied meshes sit at identity
                 // under the pocket. They are taken before the stitch ring is added, so its mesh
                 // does not enlarge them.
-                foreach(MeshFilter filter in pocket.GetComponentsInChildren<MeshFilter>())foreach(Vector3 v in filter.sharedMesh.vertices)if(!first){bounds=new Bounds(v,Vector3.zero);first=true;}else bounds.Encapsulate(v);
+                foreach(MeshFilter filter in pocket.GetComponentsInChildren<MeshFilter>())foreach(Vector3 v in filter.sharedMesh.vertices)if(!hasBounds){bounds=new Bounds(v,Vector3.zero);hasBounds=true;}else bounds.Encapsulate(v);
                 // When no ear mesh was copied, no ring is sewn.
-                if(!first)continue;
+                if(!hasBounds)continue;
                 // The ring is a closed loop of 49 points at 92% of the pocket's x and z extents,
                 // 0.025 above its lowest point.
                 for(int i=0;i<=48;i++){float a=i*Mathf.PI*2f/48f;ring.Add(new Vector3(bounds.center.x+Mathf.Cos(a)*bounds.extents.x*.92f,bounds.min.y+.025f,bounds.center.z+Mathf.Sin(a)*bounds.extents.z*.92f));}
