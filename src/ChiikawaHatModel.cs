@@ -460,8 +460,7 @@ namespace ChiikawaAdventure
         }
         void Visor(Transform parent, Material top, Material underside)
         {
-            Func<float,float,Vector3> sheetShape = (u,v)=>VisorPoint(Mathf.Lerp(-1.34f,1.34f,u),v);
-            ThickSheet(parent,"Curved padded baseball visor",sheetShape,40,9,0.035f,top,underside);
+            ThickSheet(parent,"Curved padded baseball visor",(u,v)=>VisorPoint(Mathf.Lerp(-1.34f,1.34f,u),v),40,9,0.035f,top,underside);
         }
         void Brim(Transform parent,string name,float ix,float iz,float ox,float oz,float innerY,float outerY,float thickness,Material top,Material under,float wave)
         {
