@@ -91,7 +91,7 @@ namespace ChiikawaAdventure
             for(int lon=0;lon<around;lon++){int a=lon,b=684+lon;t.AddRange(new[]{a,a+1,a+inner,a+1,a+1+inner,a+inner});t.AddRange(new[]{b,b+inner,b+1,b+1,b+inner,b+1+inner});}
             // Columns 0 and 56 are the two cut edges of an arc. Closing them gives partial shells
             // such as capes and hoods a solid edge; on a full circle these faces fall on the seam.
-            for(int lat=0;lat<sides;lat++)foreach(int end2 in new[]{0,56}){int va=lat*57+end2,vb=va+57;t.AddRange(new[]{va,va+inner,vb,vb,va+inner,vb+inner});}
+            for(int lat=0;lat<sides;lat++)foreach(int edgeColumn in new[]{0,56}){int va=lat*57+edgeColumn,vb=va+57;t.AddRange(new[]{va,va+inner,vb,vb,va+inner,vb+inner});}
             return MeshObject(name,parent?parent:transform,v,t,fabric,false);
         }
         void Patch(string name,Vector2[] outline,Material fabric,float offset=.049f,bool back=false,float thickness=.014f)
@@ -191,7 +191,7 @@ namespace ChiikawaAdventure
             // Only the wrist edge joins cloth and lining; the shoulder end stays open.
             for(int i=0;i<seg;i++){int a=145+i;t.AddRange(new[]{a,a+inner,a+1,a+1,a+inner,a+1+inner});}
             MeshObject("Thick open sleeve and lining",root,v,t,fabric,false);
-            var wrist=new List<Vector3>();float radius2=radius*(bell?1.4f:.88f);for(int i=0;i<=28;i++){float a=i/28f*Mathf.PI*2;wrist.Add(new Vector3(Mathf.Cos(a)*radius2,.07f-length,Mathf.Sin(a)*radius2*.85f));}Tube(root,"Folded sleeve cuff",wrist,.014f,cuff,8);
+            var wrist=new List<Vector3>();float wristRadius=radius*(bell?1.4f:.88f);for(int i=0;i<=28;i++){float a=i/28f*Mathf.PI*2;wrist.Add(new Vector3(Mathf.Cos(a)*wristRadius,.07f-length,Mathf.Sin(a)*wristRadius*.85f));}Tube(root,"Folded sleeve cuff",wrist,.014f,cuff,8);
         }}
         void Bow(float y,Material material,bool back=true)
         {
@@ -268,11 +268,11 @@ namespace ChiikawaAdventure
         }
         void SkyOveralls(){
             // Reference identity: sky-blue denim bib overalls with gold buttons.
-            var denim=Fabric("Sky denim",new Color(.34f,.66f,.82f));var pockets=Fabric("Denim cream stitching",new Color(1,.87f,.56f));
-            Shell("Shaped blue overall trousers",.17f,.45f,denim,.035f,.025f);Hem(.19f,pockets,.06f,.009f);
+            var denim=Fabric("Sky denim",new Color(.34f,.66f,.82f));var stitching=Fabric("Denim cream stitching",new Color(1,.87f,.56f));
+            Shell("Shaped blue overall trousers",.17f,.45f,denim,.035f,.025f);Hem(.19f,stitching,.06f,.009f);
             Patch("Overall chest bib",new[]{new Vector2(-.22f,.6f),new Vector2(.22f,.6f),new Vector2(.25f,.37f),new Vector2(-.25f,.37f)},denim,.063f,false,.014f);
-            foreach(int s in new[]{-1,1}){Seam("Wide suspender strap",denim,.031f,false,new Vector2(s*.17f,.57f),new Vector2(s*.29f,.66f));Seam("Rear crossed suspenders",denim,.026f,true,new Vector2(s*.28f,.64f),new Vector2(-s*.18f,.40f));Button(s*.17f,.565f,gold,.047f);Seam("Trouser stitched leg",pockets,.005f,false,new Vector2(s*.10f,.36f),new Vector2(s*.16f,.19f));}
-            Pocket(0,.47f,.20f,denim);Pocket(-.24f,.30f,.13f,denim);Pocket(.24f,.30f,.13f,denim);Seam("Bib top double seam",pockets,.005f,false,new Vector2(-.20f,.59f),new Vector2(.2f,.59f));
+            foreach(int s in new[]{-1,1}){Seam("Wide suspender strap",denim,.031f,false,new Vector2(s*.17f,.57f),new Vector2(s*.29f,.66f));Seam("Rear crossed suspenders",denim,.026f,true,new Vector2(s*.28f,.64f),new Vector2(-s*.18f,.40f));Button(s*.17f,.565f,gold,.047f);Seam("Trouser stitched leg",stitching,.005f,false,new Vector2(s*.10f,.36f),new Vector2(s*.16f,.19f));}
+            Pocket(0,.47f,.20f,denim);Pocket(-.24f,.30f,.13f,denim);Pocket(.24f,.30f,.13f,denim);Seam("Bib top double seam",stitching,.005f,false,new Vector2(-.20f,.59f),new Vector2(.2f,.59f));
         }
         void SakuraKimono(){
             // Reference identity: pink wrapped kimono, white collar, plum obi and bow, embroidered flowers.
