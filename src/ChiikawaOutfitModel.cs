@@ -246,7 +246,7 @@ namespace ChiikawaAdventure
             }
         }
         void PinkFlowerVest(){
-            // Reference identity: pink vest with a white collar, flowers, and cocoa stitching.
+            // Pink vest with a white collar, flowers, and cocoa stitching.
             Shell("Short pink flower vest outer cloth",.205f,.645f,pink,.075f,.018f);
             foreach(int s in new[]{-1,1})Patch("Overlapping curved pink vest front",new[]{new Vector2(s*.39f,.62f),new Vector2(s*.12f,.645f),new Vector2(s*.018f,.535f),new Vector2(s*.018f,.228f),new Vector2(s*.28f,.228f),new Vector2(s*.365f,.285f)},pink,.040f,false,.022f);
             Hem(.22f,seam,.112f,.011f);Hem(.635f,cream,.100f,.012f);Lapels(cream);
@@ -257,7 +257,7 @@ namespace ChiikawaAdventure
             Seam("Side tailoring seam",seam,.004f,false,new Vector2(.34f,.29f),new Vector2(.37f,.49f));
         }
         void RamenApron(){
-            // Reference identity: ramen work uniform beneath a large chef apron.
+            // Ramen work uniform beneath a large chef apron.
             var uniform=Fabric("Ramen uniform cotton",new Color(.94f,.83f,.65f));var canvas=Fabric("Ramen apron canvas",new Color(1,.94f,.81f));
             Shell("Work uniform beneath apron",.23f,.60f,uniform,.026f);Sleeve(uniform,cream,.14f,.13f);
             Patch("Rounded apron skirt",new[]{new Vector2(-.32f,.50f),new Vector2(.32f,.50f),new Vector2(.34f,.23f),new Vector2(.24f,.19f),new Vector2(-.24f,.19f),new Vector2(-.34f,.23f)},canvas,.062f,false,.014f);
@@ -267,7 +267,7 @@ namespace ChiikawaAdventure
             Sphere(transform,"Embroidered ramen bowl",Front(0,.535f,.100f),new Vector3(.13f,.062f,.018f),pink,false);Seam("Ramen bowl rim",seam,.006f,false,new Vector2(-.075f,.56f),new Vector2(.075f,.56f));Seam("Chopstick embroidery",gold,.005f,false,new Vector2(.015f,.57f),new Vector2(.063f,.61f));
         }
         void SkyOveralls(){
-            // Reference identity: sky-blue denim bib overalls with gold buttons.
+            // Sky-blue denim bib overalls with gold buttons.
             var denim=Fabric("Sky denim",new Color(.34f,.66f,.82f));var stitching=Fabric("Denim cream stitching",new Color(1,.87f,.56f));
             Shell("Shaped blue overall trousers",.17f,.45f,denim,.035f,.025f);Hem(.19f,stitching,.06f,.009f);
             Patch("Overall chest bib",new[]{new Vector2(-.22f,.6f),new Vector2(.22f,.6f),new Vector2(.25f,.37f),new Vector2(-.25f,.37f)},denim,.063f,false,.014f);
@@ -275,7 +275,7 @@ namespace ChiikawaAdventure
             Pocket(0,.47f,.20f,denim);Pocket(-.24f,.30f,.13f,denim);Pocket(.24f,.30f,.13f,denim);Seam("Bib top double seam",stitching,.005f,false,new Vector2(-.20f,.59f),new Vector2(.2f,.59f));
         }
         void SakuraKimono(){
-            // Reference identity: pink wrapped kimono, white collar, plum obi and bow, embroidered flowers.
+            // Pink wrapped kimono, white collar, plum obi and bow, embroidered flowers.
             var kimono=Fabric("Sakura silk",new Color(.99f,.67f,.77f),.29f);var obi=Fabric("Plum obi",new Color(.65f,.29f,.45f));
             Shell("Thick wrapped kimono",.17f,.65f,kimono,.035f,.065f);Sleeve(kimono,cream,.24f,.16f,true);
             Seam("Crossed white kimono collar",cream,.027f,false,new Vector2(-.34f,.64f),new Vector2(.12f,.43f),new Vector2(.26f,.25f));Seam("Overlapping kimono collar",cream,.024f,false,new Vector2(.34f,.64f),new Vector2(-.12f,.43f));
@@ -283,7 +283,7 @@ namespace ChiikawaAdventure
             Flower(-.24f,.28f,.12f,cream);Flower(.27f,.52f,.10f,cream);Flower(.16f,.24f,.065f,cream);Flower(-.21f,.50f,.085f,cream,true);
         }
         void ExplorerJacket(){
-            // Reference identity: Chiikawa explorer green jacket with tan trim, pockets, and a tan waist belt with a gold buckle.
+            // Chiikawa explorer green jacket with tan trim, pockets, and a tan waist belt with a gold buckle.
             var coat=Fabric("Explorer sage canvas",new Color(.46f,.65f,.50f));
             var tan=Fabric("Explorer tan leather",new Color(.61f,.37f,.20f));
             Shell("Structured explorer jacket",.20f,.655f,coat,.038f,.020f);Sleeve(coat,tan,.19f,.14f);Lapels(cream,true);Hem(.21f,tan,.07f,.009f);
@@ -293,14 +293,14 @@ namespace ChiikawaAdventure
             Seam("Back jacket tailoring seam",tan,.005f,true,new Vector2(0,.62f),new Vector2(0,.24f));
         }
         void StrawberryRaincoat(){
-            // Reference identity: red waterproof tunic with white piping, fruit fabric, and green leaves.
+            // Red waterproof tunic with white piping, fruit fabric, and green leaves.
             Material rain=Fabric("Strawberry waterproof cloth",new Color(.98f,.40f,.51f),.40f),leaf=Fabric("Strawberry leaf",new Color(.32f,.64f,.37f));
             Shell("Flared strawberry raincoat",.18f,.655f,rain,.040f,.075f);Sleeve(rain,cream,.20f,.14f,true);Lapels(cream);Hem(.19f,cream,.120f,.015f);
             Shell("Folded rain hood at back",.61f,.76f,rain,.06f,.025f,Mathf.PI*.95f,Mathf.PI*2.05f);Seam("Raincoat zipper piping",cream,.009f,false,new Vector2(0,.55f),new Vector2(0,.22f));foreach(float y in new[]{.48f,.39f,.30f})Button(.045f,y,gold,.032f);
             foreach(int s in new[]{-1,1}){Pocket(s*.25f,.32f,.19f,rain,true);Flower(s*.25f,.34f,.055f,cream);Patch("Strawberry leaf applique",new[]{new Vector2(s*.25f-.035f,.39f),new Vector2(s*.25f,.43f),new Vector2(s*.25f+.035f,.39f)},leaf,.104f,false,.014f);}
         }
         void StarWizardCloak(){
-            // Reference identity: navy cloak, gold stars, round buttons, ivory under-robe.
+            // Navy cloak, gold stars, round buttons, ivory under-robe.
             Material robe=Fabric("Midnight velvet cloak",new Color(.24f,.25f,.54f)),goldcloth=Fabric("Golden cloak lining",new Color(.96f,.69f,.30f),.33f);
             Shell("Ivory wizard tunic",.20f,.59f,cream,.026f);Cape(robe,goldcloth);Sleeve(robe,gold,.20f,.14f,true);
             Star(-.25f,.55f,.12f,gold);Star(.25f,.55f,.12f,gold);Button(0,.535f,gold,.065f);
@@ -308,7 +308,7 @@ namespace ChiikawaAdventure
             Seam("Cloak tied cord",gold,.009f,false,new Vector2(-.23f,.57f),new Vector2(0,.50f),new Vector2(.23f,.57f));
         }
         void ForestKnight(){
-            // Reference identity: steel armor with gold trim and a gold shield crest bearing a green leaf.
+            // Steel armor with gold trim and a gold shield crest bearing a green leaf.
             Material steel=Fabric("Soft forest steel",new Color(.62f,.76f,.70f),.35f,.34f),green=Fabric("Knight green undersuit",new Color(.24f,.46f,.35f));
             Shell("Knight quilted undersuit",.18f,.63f,green,.035f);Sleeve(steel,gold,.17f,.16f);
             Shell("Curved breastplate",.35f,.62f,steel,.065f);Hem(.355f,gold,.095f,.012f);
@@ -320,7 +320,7 @@ namespace ChiikawaAdventure
             foreach(int s in new[]{-1,1})Seam("Armor shoulder brass binding",gold,.012f,false,new Vector2(s*.4f,.60f),new Vector2(s*.31f,.46f));
         }
         void CloudPajamas(){
-            // Reference identity: blue and cream night set with rounded collar, pink buttons, and cloud dots.
+            // Blue and cream night set with rounded collar, pink buttons, and cloud dots.
             var blueCloth=Fabric("Cloud blue pajamas",new Color(.63f,.82f,.93f));
             Shell("Soft cloud pajama suit",.18f,.64f,blueCloth,.045f);Sleeve(blueCloth,cream,.19f,.135f);Lapels(cream);Hem(.19f,cream,.075f,.014f);
             Seam("Pajama front piping",cream,.007f,false,new Vector2(0,.55f),new Vector2(0,.22f));for(int i=0;i<3;i++)Button(.025f,.48f-i*.105f,pink,.035f);
@@ -329,7 +329,7 @@ namespace ChiikawaAdventure
             Seam("Pajama back sewn seam",cream,.004f,true,new Vector2(0,.60f),new Vector2(0,.22f));
         }
         void RoyalCoat(){
-            // Reference identity: ruby royal coat and cape, furred collar, gold braid, ivory cape lining.
+            // Ruby royal coat and cape, furred collar, gold braid, ivory cape lining.
             Material wool=Fabric("Royal ruby wool",new Color(.66f,.16f,.27f)),fur=Fabric("Ivory royal fur",new Color(1,.96f,.83f));
             Shell("Royal long tailored coat",.155f,.66f,wool,.052f,.090f);Sleeve(wool,gold,.21f,.15f);Lapels(fur,true);Cape(wool,cream,false);Hem(.17f,gold,.140f,.015f);
             foreach(int s in new[]{-1,1})for(int i=0;i<3;i++)Button(s*.120f,.51f-i*.11f,gold,.046f);
@@ -338,7 +338,7 @@ namespace ChiikawaAdventure
             Star(0,.43f,.15f,gold,true);
         }
         void RainbowFairy(){
-            // Reference identity: layered pink/teal/yellow fantasy bodice and skirt with fairy wings.
+            // Layered pink/teal/yellow fantasy bodice and skirt with fairy wings.
             var silk=Fabric("Fairy silk bodice",new Color(.67f,.91f,.83f),.33f);
             Shell("Fitted fairy bodice",.30f,.63f,silk,.043f);Lapels(cream);Sleeve(silk,cream,.12f,.12f);
             var colors=new[]{new Color(1,.57f,.66f),new Color(1,.78f,.43f),new Color(.96f,.92f,.54f),new Color(.61f,.87f,.68f),new Color(.52f,.77f,.96f),new Color(.78f,.63f,.94f)};
@@ -349,7 +349,7 @@ namespace ChiikawaAdventure
             foreach(int s in new[]{-1,1}){Patch("Thick translucent-shaped fairy wing",new[]{new Vector2(s*.12f,.55f),new Vector2(s*.35f,.77f),new Vector2(s*.49f,.68f),new Vector2(s*.43f,.48f),new Vector2(s*.18f,.40f)},blue,.17f,true,.03f);Seam("Fairy wing raised vein",cream,.009f,true,new Vector2(s*.14f,.48f),new Vector2(s*.37f,.66f));}
         }
         void GalaxyRobe(){
-            // Reference identity: teal, purple and periwinkle cosmic robe with gold stars.
+            // Teal, purple and periwinkle cosmic robe with gold stars.
             Material cloth=Fabric("Galaxy midnight satin",new Color(.23f,.18f,.43f),.31f),lining=Fabric("Galaxy blue lining",new Color(.31f,.64f,.75f),.35f);
             Shell("Bell-shaped galaxy robe",.15f,.67f,cloth,.045f,.11f);Sleeve(cloth,gold,.25f,.15f,true);Hem(.17f,gold,.15f,.014f);
             Cape(cloth,lining,false);
