@@ -124,8 +124,8 @@ namespace ChiikawaAdventure
             // 41 points for 40 segments, so the last point meets the first and the ring closes.
             for (int segment = 0; segment <= 40; segment++)
             {
-                float angleA = segment / 40f * Mathf.PI * 2f;
-                ring.Add(new Vector3(Mathf.Cos(angleA) * 0.78f, 0.07f, Mathf.Sin(angleA) * 0.78f));
+                float angle = segment / 40f * Mathf.PI * 2f;
+                ring.Add(new Vector3(Mathf.Cos(angle) * 0.78f, 0.07f, Mathf.Sin(angle) * 0.78f));
             }
             Tube(targetRing, "Golden selection ring", ring, 0.035f, gold, 8);
             targetLetter = Marker("E", Vector3.up * 1.4f, new Color(0.95f, 0.72f, 0.16f), 0.13f);
