@@ -119,7 +119,7 @@ namespace ChiikawaAdventure {
         }
 
         void NextQuestion() {
-            string[] wrongs;
+            string[] options;
             if (Job == JobKind.Work) {
                 // Severity runs from 5 at grade 1 down to 1 at grade 5. At grade 5, a is 2..11 and
                 // b is 2..7, since Next's upper bound is exclusive.
@@ -139,23 +139,23 @@ namespace ChiikawaAdventure {
                     Prompt = "(" + a + " × " + b + ") + " + c + " = ?";
                 }
                 // Element 0 must be the correct answer; the rotation below relies on that.
-                wrongs = new[] { correct.ToString(), (correct + random.Next(1, 8)).ToString(),
+                options = new[] { correct.ToString(), (correct + random.Next(1, 8)).ToString(),
                                  Math.Max(0, correct - random.Next(1, 8)).ToString() };
             } else if (Job == JobKind.Weed) {
                 // Lower grades start further into the story list, wrapping over its 6 prompts.
                 int index = (QuestionIndex + (5 - Grade)) % StoryPrompts.Length;
                 Prompt = StoryPrompts[index];
-                wrongs = StoryChoices[index];
+                options = StoryChoices[index];
             } else {
                 int index = (drinkOffset + QuestionIndex) % DrinkPrompts.Length;
                 Prompt = DrinkPrompts[index];
-                wrongs = DrinkChoices[index];
+                options = DrinkChoices[index];
             }
-            // The three options are rotated so that wrongs[0] lands at CorrectChoice. For example,
-            // with CorrectChoice 2, wrongs[0] goes to slot 2, wrongs[1] to 0 and wrongs[2] to 1.
+            // The three options are rotated so that options[0] lands at CorrectChoice. For example,
+            // with CorrectChoice 2, options[0] goes to slot 2, options[1] to 0 and options[2] to 1.
             CorrectChoice = random.Next(0, 3);
             Choices = new string[3];
-            for (int i = 0; i < 3; i++) Choices[(i + CorrectChoice) % 3] = wrongs[i];
+            for (int i = 0; i < 3; i++) Choices[(i + CorrectChoice) % 3] = options[i];
         }
 
         void Finish(bool passed, string result) {
