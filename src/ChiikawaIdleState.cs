@@ -159,7 +159,7 @@ namespace ChiikawaAdventure
 		private static bool ValidRestQuizSession(SaveData save)
 		{
 			int available = ChiikawaRestQuiz.Count; int required = 3; if (save.RestQuizQuestions == null || save.RestQuizQuestions.Length != required || save.RestQuizChoiceOffsets == null || save.RestQuizChoiceOffsets.Length != required || save.RestQuizAnswered < 0 || save.RestQuizAnswered > required || save.RestQuizCorrect < 0 || save.RestQuizCorrect > save.RestQuizAnswered) return false;
-			for (int index = 0; index < required; index++) { if (save.RestQuizQuestions[index] < 0 || save.RestQuizQuestions[index] >= available || save.RestQuizChoiceOffsets[index] < 0 || save.RestQuizChoiceOffsets[index] > 2) return false; for (int bad = 0; bad < index; bad++) if (save.RestQuizQuestions[bad] == save.RestQuizQuestions[index]) return false; }
+			for (int index = 0; index < required; index++) { if (save.RestQuizQuestions[index] < 0 || save.RestQuizQuestions[index] >= available || save.RestQuizChoiceOffsets[index] < 0 || save.RestQuizChoiceOffsets[index] > 2) return false; for (int earlier = 0; earlier < index; earlier++) if (save.RestQuizQuestions[earlier] == save.RestQuizQuestions[index]) return false; }
 			return true;
 		}
 		public bool TryBeginRestQuiz()
@@ -213,8 +213,8 @@ namespace ChiikawaAdventure
 			if (!ValidJob(job)) { reason = "시험을 선택해 주세요."; return false; }
 			if (certificateExamActive || IsExam) { reason = "진행 중인 시험을 먼저 끝내 주세요."; return false; }
 			int grade = NextGrade(job); if (grade == 0) { reason = "이미 최고 등급인 1급 자격증을 갖고 있어요."; return false; }
-			int level = ChiikawaBalance.ExamLevel(job, grade); double requiredAttack = ChiikawaBalance.ExamAttack(job, grade); double requiredKnowledge = ChiikawaBalance.ExamKnowledge(job, grade); double exam = ChiikawaBalance.ExamFee(job, grade);
-			if (!ChiikawaBalance.MeetsExamRequirements(job, grade, Level, Attack, Knowledge) || !ChiikawaBalance.IsFinite(Money) || Money < exam) { reason = ChiikawaBalance.GradeLabel(grade) + " 응시 조건: Lv." + level + " / 공격력 " + ChiikawaBalance.Format(requiredAttack) + " / 지식 " + ChiikawaBalance.Format(requiredKnowledge) + " / 응시료 " + (exam > 0 ? ChiikawaBalance.Format(exam) + "원" : "무료"); return false; }
+			int level = ChiikawaBalance.ExamLevel(job, grade); double requiredAttack = ChiikawaBalance.ExamAttack(job, grade); double requiredKnowledge = ChiikawaBalance.ExamKnowledge(job, grade); double fee = ChiikawaBalance.ExamFee(job, grade);
+			if (!ChiikawaBalance.MeetsExamRequirements(job, grade, Level, Attack, Knowledge) || !ChiikawaBalance.IsFinite(Money) || Money < fee) { reason = ChiikawaBalance.GradeLabel(grade) + " 응시 조건: Lv." + level + " / 공격력 " + ChiikawaBalance.Format(requiredAttack) + " / 지식 " + ChiikawaBalance.Format(requiredKnowledge) + " / 응시료 " + (fee > 0 ? ChiikawaBalance.Format(fee) + "원" : "무료"); return false; }
 			reason = ChiikawaBalance.JobName(job) + " " + ChiikawaBalance.GradeLabel(grade) + " 시험 준비 완료"; return true;
 		}
 		public bool TryBeginCertificateExam(JobKind job, out string reason)
@@ -247,14 +247,14 @@ namespace ChiikawaAdventure
 		}
 		private void AlignDrinkCooldownWithWorkCertificate()
 		{
-			// `elapsed` is how much the stored limit exceeds the limit for the current Work grade.
+			// `excess` is how much the stored limit exceeds the limit for the current Work grade.
 			// The Drink deadline is pulled earlier by that gap, but never before now. If the
 			// stored limit was 3600 s, the new one is 1800 s and 2500 s remain, the deadline moves
 			// to 700 s from now.
-			double oldLimit = RestQuizCooldownSeconds; double elapsed = Math.Max(0d, (data.DrinkCooldownLimitSeconds > 0d ? data.DrinkCooldownLimitSeconds : 3600d) - oldLimit); long earliest = Math.Max(data.NextDrinkQuizUtcTicks, data.NextActivityUtcTicks != null && data.NextActivityUtcTicks.Length > (int)JobKind.Drink ? data.NextActivityUtcTicks[(int)JobKind.Drink] : 0L); long now = DateTime.UtcNow.Ticks;
+			double currentLimit = RestQuizCooldownSeconds; double excess = Math.Max(0d, (data.DrinkCooldownLimitSeconds > 0d ? data.DrinkCooldownLimitSeconds : 3600d) - currentLimit); long deadline = Math.Max(data.NextDrinkQuizUtcTicks, data.NextActivityUtcTicks != null && data.NextActivityUtcTicks.Length > (int)JobKind.Drink ? data.NextActivityUtcTicks[(int)JobKind.Drink] : 0L); long now = DateTime.UtcNow.Ticks;
 			// A deadline already passed is reset to 0, so no stale tick is kept.
-			if (earliest > now && elapsed > 0d) earliest = Math.Max(now, earliest - (long)(elapsed * 10000000d)); else if (earliest <= now) earliest = 0L;
-			data.NextDrinkQuizUtcTicks = earliest; if (data.NextActivityUtcTicks == null || data.NextActivityUtcTicks.Length != 4) data.NextActivityUtcTicks = new long[4]; data.NextActivityUtcTicks[(int)JobKind.Drink] = earliest; data.DrinkCooldownLimitSeconds = oldLimit;
+			if (deadline > now && excess > 0d) deadline = Math.Max(now, deadline - (long)(excess * 10000000d)); else if (deadline <= now) deadline = 0L;
+			data.NextDrinkQuizUtcTicks = deadline; if (data.NextActivityUtcTicks == null || data.NextActivityUtcTicks.Length != 4) data.NextActivityUtcTicks = new long[4]; data.NextActivityUtcTicks[(int)JobKind.Drink] = deadline; data.DrinkCooldownLimitSeconds = currentLimit;
 		}
 		public bool TryBuyBox(ItemKind kind, ItemRarity rarity, out EquipmentItem item) { item = null; if (rarity < ItemRarity.Common || rarity > ItemRarity.Legendary) return false; EquipmentItem[] result = BuyRandomBox(kind, false); if (result.Length == 0) return false; item = result[0]; return true; }
 		public EquipmentItem[] BuyRandomBox(ItemKind kind, bool onePlusOne)
@@ -326,7 +326,7 @@ namespace ChiikawaAdventure
 			// Gaps under 10 s give no reward.
 			if (offline >= 10)
 			{
-				double drinkMoney, drinkXp, drinkKnowledge; ChiikawaBalance.IdleRewards(CurrentJob, out drinkMoney, out drinkXp, out drinkKnowledge);
+				double idleMoney, idleXp, idleKnowledge; ChiikawaBalance.IdleRewards(CurrentJob, out idleMoney, out idleXp, out idleKnowledge);
 				// One half reward per 3 s for money and experience, and one half per 12 s for
 				// knowledge. For 3600 s offline that is 600 money units and 150 knowledge units.
 				double moneyCount = Math.Floor(offline / 3d) * 0.5;
@@ -335,7 +335,7 @@ namespace ChiikawaAdventure
 				// Amounts already include the certificate bonus per unit, so skipBonus keeps it
 				// from being added twice. The notice set here replaces any level-up notice from
 				// AddRewards.
-				AddRewards(CurrentJob, CalculateReward(CurrentJob, drinkMoney) * moneyCount, CalculateReward(CurrentJob, drinkXp) * xpCount, CalculateReward(CurrentJob, drinkKnowledge) * knowledgeCount, false, true); lastNotice = "다시 만나 반가워요! " + Math.Floor(offline / 60).ToString() + "분 동안의 " + ChiikawaBalance.JobName(CurrentJob) + " 보상 (효율 50%, 최대 8시간)을 받았어요.";
+				AddRewards(CurrentJob, CalculateReward(CurrentJob, idleMoney) * moneyCount, CalculateReward(CurrentJob, idleXp) * xpCount, CalculateReward(CurrentJob, idleKnowledge) * knowledgeCount, false, true); lastNotice = "다시 만나 반가워요! " + Math.Floor(offline / 60).ToString() + "분 동안의 " + ChiikawaBalance.JobName(CurrentJob) + " 보상 (효율 50%, 최대 8시간)을 받았어요.";
 			}
 			Save();
 		}
