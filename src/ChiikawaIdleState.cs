@@ -59,7 +59,7 @@ namespace ChiikawaAdventure
 		/// A session only counts while the Drink cooldown is running. Once that cooldown lapses, an
 		/// unfinished quiz is over, even though the saved flag is still set.
 		/// </summary>
-		public bool RestQuizInProgress { get { return data.RestQuizSessionActive && data.RestQuizAnswered < 3 && DrinkQuizSecondsLeft > 0d && ValidRestQuizSession(data); } }
+		public bool RestQuizInProgress { get { return data.RestQuizSessionActive && data.RestQuizAnswered < ChiikawaBalance.RestQuizQuestionCount && DrinkQuizSecondsLeft > 0d && ValidRestQuizSession(data); } }
 		public int RestQuizAnswered { get { return data.RestQuizAnswered; } }
 		public int RestQuizCorrect { get { return data.RestQuizCorrect; } }
 		public int RestQuizBonusMoney { get { return data.RestQuizBonusMoney; } }
@@ -101,7 +101,7 @@ namespace ChiikawaAdventure
 		private void OnApplicationPause(bool paused) { if (paused && initialized) Save(); }
 		private void OnApplicationQuit() { if (initialized) Save(); }
 		private void OnDestroy() { if (instance != this) return; if (Application.isPlaying && initialized) Save(); instance = null; }
-		private void EnsureEquipmentSlots() { if (data.Equipped != null && data.Equipped.Length == 5) return; string[] updated = new string[5]; if (data.Equipped != null) Array.Copy(data.Equipped, updated, Math.Min(data.Equipped.Length, updated.Length)); data.Equipped = updated; }
+		private void EnsureEquipmentSlots() { if (data.Equipped != null && data.Equipped.Length == ChiikawaBalance.EquipmentSlotCount) return; string[] updated = new string[ChiikawaBalance.EquipmentSlotCount]; if (data.Equipped != null) Array.Copy(data.Equipped, updated, Math.Min(data.Equipped.Length, updated.Length)); data.Equipped = updated; }
 		private double EquipmentKnowledge() { double bonus = 0; for (int index = 0; index < 3; index++) { EquipmentItem equipped = Equipped((ItemKind)index); if (equipped != null) bonus += equipped.KnowledgeBonus; } return bonus; }
 		private void Touch() { Action handler = Changed; if (handler != null) handler(); }
 		private void Notice(string value) { lastNotice = value; Touch(); }
@@ -127,7 +127,7 @@ namespace ChiikawaAdventure
 		/// `guard` bounds the loop to 1000 steps. At level 1000, experience is clamped to the
 		/// requirement so it cannot pile up.
 		/// </summary>
-		private void ApplyLevelUps() { int guard = 0; while (Level < 1000 && data.Experience >= RequiredExperience && guard++ < 1000) { data.Experience = ChiikawaBalance.Safe(data.Experience - RequiredExperience); data.Level++; } if (Level >= 1000) data.Experience = Math.Min(data.Experience, RequiredExperience); }
+		private void ApplyLevelUps() { int guard = 0; while (Level < ChiikawaBalance.MaxLevel && data.Experience >= RequiredExperience && guard++ < 1000) { data.Experience = ChiikawaBalance.Safe(data.Experience - RequiredExperience); data.Level++; } if (Level >= ChiikawaBalance.MaxLevel) data.Experience = Math.Min(data.Experience, RequiredExperience); }
 		public bool Spend(double amount) { if (!ChiikawaBalance.IsFinite(amount) || amount < 0 || data.Money < amount) return false; data.Money = Math.Max(0, data.Money - amount); Touch(); return true; }
 		public double ActivityCooldownSecondsLeft(JobKind job)
 		{
@@ -139,17 +139,17 @@ namespace ChiikawaAdventure
 			if (deadline <= now) return 0d;
 			// Drink uses the limit stored when its cooldown was set. It falls back to the current
 			// Work-grade limit only when none is stored. Other jobs use a flat 1800 s.
-			double limit = job == JobKind.Drink ? data.DrinkCooldownLimitSeconds > 0d ? data.DrinkCooldownLimitSeconds : RestQuizCooldownSeconds : 1800d;
+			double limit = job == JobKind.Drink ? data.DrinkCooldownLimitSeconds > 0d ? data.DrinkCooldownLimitSeconds : RestQuizCooldownSeconds : ChiikawaBalance.ActivityCooldownSeconds;
 			// The reported time is capped at the limit and never above 3600 s. A deadline pushed
 			// far ahead, for example by a clock change, cannot show a longer wait.
-			return Math.Min(Math.Min(3600d, limit), (deadline - now) / 10000000d);
+			return Math.Min(Math.Min(ChiikawaBalance.DrinkQuizCooldownSeconds, limit), (deadline - now) / 10000000d);
 		}
 		private void SetActivityCooldownDeadline(JobKind job)
 		{
 			// Older saves with a short or missing array are widened to 4, keeping the existing
 			// values.
 			if (data.NextActivityUtcTicks == null || data.NextActivityUtcTicks.Length != 4) { long[] upgraded = new long[4]; if (data.NextActivityUtcTicks != null) Array.Copy(data.NextActivityUtcTicks, upgraded, Math.Min(4, data.NextActivityUtcTicks.Length)); data.NextActivityUtcTicks = upgraded; }
-			double seconds = job == JobKind.Drink ? RestQuizCooldownSeconds : 1800d;
+			double seconds = job == JobKind.Drink ? RestQuizCooldownSeconds : ChiikawaBalance.ActivityCooldownSeconds;
 			long deadline = DateTime.UtcNow.AddSeconds(seconds).Ticks; data.NextActivityUtcTicks[(int)job] = deadline; if (job == JobKind.Drink) { data.NextDrinkQuizUtcTicks = deadline; data.DrinkCooldownLimitSeconds = seconds; }
 		}
 		private void WriteActivityCooldown(JobKind job) { SetActivityCooldownDeadline(job); Save(); Touch(); }
@@ -158,14 +158,14 @@ namespace ChiikawaAdventure
 		public bool TryStartDrinkQuizCooldown() { return TryStartActivityCooldown(JobKind.Drink); }
 		private static bool ValidRestQuizSession(SaveData save)
 		{
-			int available = ChiikawaRestQuiz.Count; int required = 3; if (save.RestQuizQuestions == null || save.RestQuizQuestions.Length != required || save.RestQuizChoiceOffsets == null || save.RestQuizChoiceOffsets.Length != required || save.RestQuizAnswered < 0 || save.RestQuizAnswered > required || save.RestQuizCorrect < 0 || save.RestQuizCorrect > save.RestQuizAnswered) return false;
+			int available = ChiikawaRestQuiz.Count; int required = ChiikawaBalance.RestQuizQuestionCount; if (save.RestQuizQuestions == null || save.RestQuizQuestions.Length != required || save.RestQuizChoiceOffsets == null || save.RestQuizChoiceOffsets.Length != required || save.RestQuizAnswered < 0 || save.RestQuizAnswered > required || save.RestQuizCorrect < 0 || save.RestQuizCorrect > save.RestQuizAnswered) return false;
 			for (int index = 0; index < required; index++) { if (save.RestQuizQuestions[index] < 0 || save.RestQuizQuestions[index] >= available || save.RestQuizChoiceOffsets[index] < 0 || save.RestQuizChoiceOffsets[index] > 2) return false; for (int earlier = 0; earlier < index; earlier++) if (save.RestQuizQuestions[earlier] == save.RestQuizQuestions[index]) return false; }
 			return true;
 		}
 		public bool TryBeginRestQuiz()
 		{
-			if (RestQuizInProgress) return true; if (DrinkQuizSecondsLeft > 0d || ChiikawaRestQuiz.Count < 3) return false;
-			int count = 3; int[] pool = new int[ChiikawaRestQuiz.Count]; for (int index = 0; index < pool.Length; index++) pool[index] = index;
+			if (RestQuizInProgress) return true; if (DrinkQuizSecondsLeft > 0d || ChiikawaRestQuiz.Count < ChiikawaBalance.RestQuizQuestionCount) return false;
+			int count = ChiikawaBalance.RestQuizQuestionCount; int[] pool = new int[ChiikawaRestQuiz.Count]; for (int index = 0; index < pool.Length; index++) pool[index] = index;
 			data.RestQuizQuestions = new int[count]; data.RestQuizChoiceOffsets = new int[count];
 			// This is a partial Fisher-Yates shuffle: each slot swaps in a pick from the untaken
 			// tail of the pool. The three question indices are therefore always distinct, which
@@ -183,14 +183,14 @@ namespace ChiikawaAdventure
 			// A correct answer grants only experience and knowledge. The money from ActiveRewards
 			// is not used.
 			if (correct) { data.RestQuizCorrect++; double money, xp, knowledge; ChiikawaBalance.ActiveRewards(JobKind.Drink, out money, out xp, out knowledge); data.Experience = ChiikawaBalance.Safe(data.Experience + CalculateReward(JobKind.Drink, xp)); data.Knowledge = ChiikawaBalance.Safe(data.Knowledge + CalculateReward(JobKind.Drink, knowledge)); ApplyLevelUps(); }
-			if (data.RestQuizAnswered == 3) { data.RestQuizSessionActive = false; if (data.RestQuizCorrect == 3) { int lower, upper; ChiikawaBalance.RestQuizBonusRange(UnityEngine.Random.Range(0, 10000), CertificateGrade(JobKind.Work), out lower, out upper); bonusMoney = UnityEngine.Random.Range(lower, upper + 1); data.RestQuizBonusMoney = bonusMoney; data.Money = ChiikawaBalance.Safe(data.Money + bonusMoney); } AlignDrinkCooldownWithWorkCertificate(); }
-			Save(); Notice((data.RestQuizAnswered == 3 ? "휴식 퀴즈 " + data.RestQuizCorrect + "/" + 3 + " 정답!" + (bonusMoney > 0 ? " 행운돈 " + bonusMoney + "원 획득!" : " 다음 시간에 다시 도전해요.") : (correct ? "정답! " : "아쉬워요. ") + data.RestQuizAnswered + "/" + 3 + "문항을 풀었어요.")); return true;
+			if (data.RestQuizAnswered == ChiikawaBalance.RestQuizQuestionCount) { data.RestQuizSessionActive = false; if (data.RestQuizCorrect == ChiikawaBalance.RestQuizQuestionCount) { int lower, upper; ChiikawaBalance.RestQuizBonusRange(UnityEngine.Random.Range(0, 10000), CertificateGrade(JobKind.Work), out lower, out upper); bonusMoney = UnityEngine.Random.Range(lower, upper + 1); data.RestQuizBonusMoney = bonusMoney; data.Money = ChiikawaBalance.Safe(data.Money + bonusMoney); } AlignDrinkCooldownWithWorkCertificate(); }
+			Save(); Notice((data.RestQuizAnswered == ChiikawaBalance.RestQuizQuestionCount ? "휴식 퀴즈 " + data.RestQuizCorrect + "/" + ChiikawaBalance.RestQuizQuestionCount + " 정답!" + (bonusMoney > 0 ? " 행운돈 " + bonusMoney + "원 획득!" : " 다음 시간에 다시 도전해요.") : (correct ? "정답! " : "아쉬워요. ") + data.RestQuizAnswered + "/" + ChiikawaBalance.RestQuizQuestionCount + "문항을 풀었어요.")); return true;
 		}
-		public bool IsUnlocked(int index) { return index >= 0 && index < 8 && data.Unlocked[index]; }
+		public bool IsUnlocked(int index) { return index >= 0 && index < ChiikawaBalance.CharacterCount && data.Unlocked[index]; }
 		public bool BuyCharacter(int index)
 		{
 			// Index 0 is always unlocked and cannot be bought.
-			if (index <= 0 || index >= 8 || IsUnlocked(index)) return false; double price = ChiikawaBalance.CharacterPrice(index);
+			if (index <= 0 || index >= ChiikawaBalance.CharacterCount || IsUnlocked(index)) return false; double price = ChiikawaBalance.CharacterPrice(index);
 			if (!Spend(price)) { Notice("돈이 부족해요. " + ChiikawaBalance.Format(price) + "원이 필요해요."); return false; }
 			data.Unlocked[index] = true; Notice(ChiikawaBalance.CharacterName(index) + "가 친구가 되었어요! 마이룸에서 함께할 수 있어요."); Save(); return true;
 		}
@@ -251,7 +251,7 @@ namespace ChiikawaAdventure
 			// The Drink deadline is pulled earlier by that gap, but never before now. If the
 			// stored limit was 3600 s, the new one is 1800 s and 2500 s remain, the deadline moves
 			// to 700 s from now.
-			double currentLimit = RestQuizCooldownSeconds; double excess = Math.Max(0d, (data.DrinkCooldownLimitSeconds > 0d ? data.DrinkCooldownLimitSeconds : 3600d) - currentLimit); long deadline = Math.Max(data.NextDrinkQuizUtcTicks, data.NextActivityUtcTicks != null && data.NextActivityUtcTicks.Length > (int)JobKind.Drink ? data.NextActivityUtcTicks[(int)JobKind.Drink] : 0L); long now = DateTime.UtcNow.Ticks;
+			double currentLimit = RestQuizCooldownSeconds; double excess = Math.Max(0d, (data.DrinkCooldownLimitSeconds > 0d ? data.DrinkCooldownLimitSeconds : ChiikawaBalance.DrinkQuizCooldownSeconds) - currentLimit); long deadline = Math.Max(data.NextDrinkQuizUtcTicks, data.NextActivityUtcTicks != null && data.NextActivityUtcTicks.Length > (int)JobKind.Drink ? data.NextActivityUtcTicks[(int)JobKind.Drink] : 0L); long now = DateTime.UtcNow.Ticks;
 			// A deadline already passed is reset to 0, so no stale tick is kept.
 			if (deadline > now && excess > 0d) deadline = Math.Max(now, deadline - (long)(excess * 10000000d)); else if (deadline <= now) deadline = 0L;
 			data.NextDrinkQuizUtcTicks = deadline; if (data.NextActivityUtcTicks == null || data.NextActivityUtcTicks.Length != 4) data.NextActivityUtcTicks = new long[4]; data.NextActivityUtcTicks[(int)JobKind.Drink] = deadline; data.DrinkCooldownLimitSeconds = currentLimit;
@@ -329,9 +329,9 @@ namespace ChiikawaAdventure
 				double idleMoney, idleXp, idleKnowledge; ChiikawaBalance.IdleRewards(CurrentJob, out idleMoney, out idleXp, out idleKnowledge);
 				// One half reward per 3 s for money and experience, and one half per 12 s for
 				// knowledge. For 3600 s offline that is 600 money units and 150 knowledge units.
-				double moneyCount = Math.Floor(offline / 3d) * 0.5;
-				double xpCount = Math.Floor(offline / 3d) * 0.5;
-				double knowledgeCount = Math.Floor(offline / 12d) * 0.5;
+				double moneyCount = Math.Floor(offline / ChiikawaBalance.IdleInterval) * ChiikawaBalance.OfflineEfficiency;
+				double xpCount = Math.Floor(offline / ChiikawaBalance.IdleInterval) * ChiikawaBalance.OfflineEfficiency;
+				double knowledgeCount = Math.Floor(offline / ChiikawaBalance.IdleKnowledgeInterval) * ChiikawaBalance.OfflineEfficiency;
 				// Amounts already include the certificate bonus per unit, so skipBonus keeps it
 				// from being added twice. The notice set here replaces any level-up notice from
 				// AddRewards.
@@ -349,30 +349,30 @@ namespace ChiikawaAdventure
 		}
 		private static void Normalize(SaveData save)
 		{
-			save.Level = Math.Max(1, Math.Min(1000, save.Level)); save.Money = ChiikawaBalance.Safe(save.Money); save.Experience = ChiikawaBalance.Safe(save.Experience); save.Knowledge = ChiikawaBalance.Safe(save.Knowledge); save.LastFortuneDay = Math.Max(0, Math.Min(save.LastFortuneDay, KstDayKey(DateTime.UtcNow.AddHours(9))));
+			save.Level = Math.Max(1, Math.Min(ChiikawaBalance.MaxLevel, save.Level)); save.Money = ChiikawaBalance.Safe(save.Money); save.Experience = ChiikawaBalance.Safe(save.Experience); save.Knowledge = ChiikawaBalance.Safe(save.Knowledge); save.LastFortuneDay = Math.Max(0, Math.Min(save.LastFortuneDay, KstDayKey(DateTime.UtcNow.AddHours(9))));
 			// A stored Drink limit survives loading only during a valid running quiz and only if
 			// it is at least the current grade's limit, capped at 3600 s. Otherwise it is reset.
 			// Deadlines are then clamped to now plus that limit.
-			DateTime now = DateTime.UtcNow; double drinkLimit = ChiikawaBalance.RestQuizCooldown(save.Certificates != null && save.Certificates.Length > (int)JobKind.Work ? save.Certificates[(int)JobKind.Work] : 0); bool activeRestQuiz = save.RestQuizSessionActive && save.RestQuizAnswered < 3 && ValidRestQuizSession(save); save.DrinkCooldownLimitSeconds = activeRestQuiz && ChiikawaBalance.IsFinite(save.DrinkCooldownLimitSeconds) && save.DrinkCooldownLimitSeconds >= drinkLimit ? Math.Min(3600d, save.DrinkCooldownLimitSeconds) : drinkLimit; long drinkMaximum = now.AddSeconds(save.DrinkCooldownLimitSeconds).Ticks; save.NextDrinkQuizUtcTicks = Math.Max(0L, Math.Min(save.NextDrinkQuizUtcTicks, drinkMaximum));
+			DateTime now = DateTime.UtcNow; double drinkLimit = ChiikawaBalance.RestQuizCooldown(save.Certificates != null && save.Certificates.Length > (int)JobKind.Work ? save.Certificates[(int)JobKind.Work] : 0); bool activeRestQuiz = save.RestQuizSessionActive && save.RestQuizAnswered < ChiikawaBalance.RestQuizQuestionCount && ValidRestQuizSession(save); save.DrinkCooldownLimitSeconds = activeRestQuiz && ChiikawaBalance.IsFinite(save.DrinkCooldownLimitSeconds) && save.DrinkCooldownLimitSeconds >= drinkLimit ? Math.Min(ChiikawaBalance.DrinkQuizCooldownSeconds, save.DrinkCooldownLimitSeconds) : drinkLimit; long drinkMaximum = now.AddSeconds(save.DrinkCooldownLimitSeconds).Ticks; save.NextDrinkQuizUtcTicks = Math.Max(0L, Math.Min(save.NextDrinkQuizUtcTicks, drinkMaximum));
 			if (save.NextActivityUtcTicks == null || save.NextActivityUtcTicks.Length != 4) { long[] cooldowns = new long[4]; if (save.NextActivityUtcTicks != null) Array.Copy(save.NextActivityUtcTicks, cooldowns, Math.Min(4, save.NextActivityUtcTicks.Length)); save.NextActivityUtcTicks = cooldowns; }
-			for (int job = 0; job < 4; job++) save.NextActivityUtcTicks[job] = Math.Max(0, Math.Min(save.NextActivityUtcTicks[job], job == (int)JobKind.Drink ? drinkMaximum : now.AddSeconds(1800d).Ticks));
+			for (int job = 0; job < 4; job++) save.NextActivityUtcTicks[job] = Math.Max(0, Math.Min(save.NextActivityUtcTicks[job], job == (int)JobKind.Drink ? drinkMaximum : now.AddSeconds(ChiikawaBalance.ActivityCooldownSeconds).Ticks));
 			// Both Drink deadline fields are merged to the later one, so either check gives the
 			// same answer.
 			long drinkDeadline = Math.Max(save.NextActivityUtcTicks[(int)JobKind.Drink], save.NextDrinkQuizUtcTicks); save.NextActivityUtcTicks[(int)JobKind.Drink] = save.NextDrinkQuizUtcTicks = drinkDeadline;
 			if (!ValidRestQuizSession(save)) { save.RestQuizSessionActive = false; save.RestQuizQuestions = save.RestQuizChoiceOffsets = null; save.RestQuizAnswered = save.RestQuizCorrect = save.RestQuizBonusMoney = 0; }
-			else { save.RestQuizBonusMoney = save.RestQuizAnswered == 3 && save.RestQuizCorrect == 3 ? Math.Max(0, Math.Min(500, save.RestQuizBonusMoney)) : 0; if (save.RestQuizAnswered == 3 || drinkDeadline <= now.Ticks || save.RestQuizBonusMoney > 0) save.RestQuizSessionActive = false; }
+			else { save.RestQuizBonusMoney = save.RestQuizAnswered == ChiikawaBalance.RestQuizQuestionCount && save.RestQuizCorrect == ChiikawaBalance.RestQuizQuestionCount ? Math.Max(0, Math.Min(500, save.RestQuizBonusMoney)) : 0; if (save.RestQuizAnswered == ChiikawaBalance.RestQuizQuestionCount || drinkDeadline <= now.Ticks || save.RestQuizBonusMoney > 0) save.RestQuizSessionActive = false; }
 			// Slot 0 is forced unlocked, so the SelectedCharacter fallback to 0 stays valid.
-			if (save.Unlocked == null || save.Unlocked.Length != 8) { bool[] unlocked = new bool[8]; if (save.Unlocked != null) Array.Copy(save.Unlocked, unlocked, Math.Min(save.Unlocked.Length, unlocked.Length)); save.Unlocked = unlocked; } save.Unlocked[0] = true;
-			if (save.SelectedCharacter < 0 || save.SelectedCharacter >= 8 || !save.Unlocked[save.SelectedCharacter]) save.SelectedCharacter = 0;
+			if (save.Unlocked == null || save.Unlocked.Length != ChiikawaBalance.CharacterCount) { bool[] unlocked = new bool[ChiikawaBalance.CharacterCount]; if (save.Unlocked != null) Array.Copy(save.Unlocked, unlocked, Math.Min(save.Unlocked.Length, unlocked.Length)); save.Unlocked = unlocked; } save.Unlocked[0] = true;
+			if (save.SelectedCharacter < 0 || save.SelectedCharacter >= ChiikawaBalance.CharacterCount || !save.Unlocked[save.SelectedCharacter]) save.SelectedCharacter = 0;
 			if (save.Certificates == null || save.Certificates.Length != 4) { int[] certificates = new int[4]; if (save.Certificates != null) Array.Copy(save.Certificates, certificates, Math.Min(save.Certificates.Length, certificates.Length)); save.Certificates = certificates; }
 			for (int job = 0; job < 4; job++) if (save.Certificates[job] < 0 || save.Certificates[job] > 5) save.Certificates[job] = 0;
 			if (save.CurrentJob < (int)JobKind.Hunt || save.CurrentJob > (int)JobKind.Work) save.CurrentJob = (int)JobKind.Hunt;
-			if (save.Equipped == null || save.Equipped.Length != 5) { string[] equipped = new string[5]; if (save.Equipped != null) Array.Copy(save.Equipped, equipped, Math.Min(save.Equipped.Length, equipped.Length)); save.Equipped = equipped; }
+			if (save.Equipped == null || save.Equipped.Length != ChiikawaBalance.EquipmentSlotCount) { string[] equipped = new string[ChiikawaBalance.EquipmentSlotCount]; if (save.Equipped != null) Array.Copy(save.Equipped, equipped, Math.Min(save.Equipped.Length, equipped.Length)); save.Equipped = equipped; }
 			// The inventory is rebuilt from ids through ItemFromId. Unknown ids and duplicates are
 			// dropped, and stored item fields are replaced by the catalogue's.
 			var cleanInventory = new List<EquipmentItem>(); var owned = new HashSet<string>(); if (save.Inventory != null) foreach (EquipmentItem candidate in save.Inventory) { EquipmentItem item = candidate == null ? null : ChiikawaBalance.ItemFromId(candidate.Id); if (item != null && owned.Add(item.Id)) cleanInventory.Add(item); } save.Inventory = cleanInventory;
 			// A slot keeps its id only if the item is owned and its Kind equals the slot index.
-			for (int slot = 0; slot < 5; slot++) { EquipmentItem item = ChiikawaBalance.ItemFromId(save.Equipped[slot]); if (item == null || (int)item.Kind != slot || !owned.Contains(item.Id)) save.Equipped[slot] = null; }
+			for (int slot = 0; slot < ChiikawaBalance.EquipmentSlotCount; slot++) { EquipmentItem item = ChiikawaBalance.ItemFromId(save.Equipped[slot]); if (item == null || (int)item.Kind != slot || !owned.Contains(item.Id)) save.Equipped[slot] = null; }
 		}
 		public void ResetProgress() { data = new SaveData(); certificateExamActive = false; certificateExamGrade = 0; certificateExamJob = JobKind.Hunt; ModalOpen = false; IsExam = false; Notice("새로운 하루! 치이카와 Lv.1부터 시작해요."); Save(); }
 	}
