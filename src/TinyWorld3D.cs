@@ -14,7 +14,7 @@ namespace ChiikawaAdventure{[DefaultExecutionOrder(100)]public sealed class Chii
  /// signature joins the five slot ids, for example "a||b|||". The model is looked up again after
  /// each change so Face and SetAction act on the current child.
  /// </summary>
- void RefreshAppearance(){if(state==null||Player==null)return;if(lastCharacter!=state.SelectedCharacter){lastCharacter=state.SelectedCharacter;Player.SetCharacter(lastCharacter);model=Player.GetComponentInChildren<Chiikawa3DCharacter>();}string signature="";for(int i=0;i<5;i++){EquipmentItem item=state.Equipped((ItemKind)i);signature+=(item==null?"":item.Id)+"|";}if(signature!=equipmentSignature){equipmentSignature=signature;Player.RefreshEquipment();model=Player.GetComponentInChildren<Chiikawa3DCharacter>();}RefreshFieldHealth(); }
+ void RefreshAppearance(){if(state==null||Player==null)return;if(lastCharacter!=state.SelectedCharacter){lastCharacter=state.SelectedCharacter;Player.SetCharacter(lastCharacter);model=Player.GetComponentInChildren<Chiikawa3DCharacter>();}string signature="";for(int i=0;i<ChiikawaBalance.EquipmentSlotCount;i++){EquipmentItem item=state.Equipped((ItemKind)i);signature+=(item==null?"":item.Id)+"|";}if(signature!=equipmentSignature){equipmentSignature=signature;Player.RefreshEquipment();model=Player.GetComponentInChildren<Chiikawa3DCharacter>();}RefreshFieldHealth(); }
 /// <summary>
 /// Kind 1 dies in two hits, and the other kinds in three.
 /// </summary>
