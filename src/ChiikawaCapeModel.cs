@@ -85,7 +85,7 @@ namespace ChiikawaAdventure
             // 外周に見える厚みで、立体的な巻き毛のフチを作る。
             var hem = new System.Collections.Generic.List<Vector3>();
             // This must equal rows; it reads the outer layer's bottom row.
-            const int hemRow = 18;
+            const int hemRow = rows;
             for (int x = 0; x <= columns; x++)
                 hem.Add(vertices[hemRow * (columns + 1) + x]);
             Tube(clothRoot, "Cape fluffy curved bottom hem", hem, .034f, lining, 10);
