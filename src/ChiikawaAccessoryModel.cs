@@ -184,7 +184,7 @@ namespace ChiikawaAdventure
                     int highA = lowA + count, highB = lowB + count;
                     triangles.AddRange(new[] { lowA, lowB, highA, lowB, highB, highA });
                 }
-            int frontCenter = vertices.Count, backCenter = frontCenter + 1;
+            int backCenter = vertices.Count, frontCenter = backCenter + 1;
             vertices.Add(new Vector3(centroid.x, centroid.y, -depth * .5f));
             vertices.Add(new Vector3(centroid.x, centroid.y, depth * .5f));
             for (int i = 0; i < count; i++)
@@ -193,7 +193,7 @@ namespace ChiikawaAdventure
                 // The first ring (indices 0..count-1) is the -z face and ring 3 (count*3..) is the
                 // +z face. The two fans are wound in opposite orders so each cap faces away from
                 // the body.
-                triangles.AddRange(new[] { frontCenter, next, i, backCenter, count * 3 + i, count * 3 + next });
+                triangles.AddRange(new[] { backCenter, next, i, frontCenter, count * 3 + i, count * 3 + next });
             }
             return MeshObject(name, parent, vertices, triangles, material, true);
         }
@@ -434,8 +434,8 @@ namespace ChiikawaAdventure
                     // The strap lands at the lug height, 0.5 + 0.082 = 0.582, and at the camera's
                     // mounted depth. The sine bulges the middle up to 0.020 toward -z, drawing it
                     // over the chest.
-                    var back = new Vector3(side * .319f, .582f, z);
-                    strap.Add(Vector3.Lerp(shoulder, back, t) + Vector3.back * (Mathf.Sin(t * Mathf.PI) * .020f));
+                    var lug = new Vector3(side * .319f, .582f, z);
+                    strap.Add(Vector3.Lerp(shoulder, lug, t) + Vector3.back * (Mathf.Sin(t * Mathf.PI) * .020f));
                 }
                 Tube(transform, "Dark-edged camera neck cord", strap, .017f, cocoa, 10);
                 // The blue strap is narrower and shifted 0.006 toward +z, so it lies on the front
@@ -551,8 +551,8 @@ namespace ChiikawaAdventure
                 // This uses the same formula as at build time, but in head space so the nose
                 // follows head motion. Example with no avatar: height is -0.06, and Body(0.94).y ≈
                 // 0.480 plus 0.055 gives z ≈ 0.535.
-                float height = NoseHeight(), sphereTop = Body(1 + height).y + .055f;
-                redNose.position = headJoint.TransformPoint(new Vector3(0, height, sphereTop));
+                float height = NoseHeight(), depth = Body(1 + height).y + .055f;
+                redNose.position = headJoint.TransformPoint(new Vector3(0, height, depth));
                 redNose.rotation = headJoint.rotation;
             }
         }
