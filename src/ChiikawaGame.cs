@@ -224,7 +224,7 @@ namespace ChiikawaAdventure
             // The accessory pool holds only the 7 cosmetic variants and no classic items.
             if (kind == ItemKind.Accessory)
             {
-                for (int variant = 0; variant < 7; variant++)
+                for (int variant = 0; variant < ChiikawaAccessories.Count; variant++)
                     pool.Add(ChiikawaAccessories.Make(variant));
                 return pool.AsReadOnly();
             }
@@ -238,7 +238,7 @@ namespace ChiikawaAdventure
             // Classic items give 12 per kind (4 rarities × 3 variants). Outfits and hats add 10
             // costumes and outfits add one cape, giving 23 outfits, 22 hats and 12 weapons.
             if (kind != ItemKind.Weapon)
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < ChiikawaCostumes.Count; i++)
                     pool.Add(ChiikawaCostumes.Make(kind, i));
             if (kind == ItemKind.Outfit)
                 pool.Add(ChiikawaCostumes.Make(ItemKind.Cape, 0));
