@@ -517,21 +517,18 @@ namespace ChiikawaAdventure
             string[,] names = kind == ItemKind.Hat
                                   ? HatNames
                                   : kind == ItemKind.Outfit ? OutfitNames : WeaponNames;
-            string name = names[rarityIndex, variant];
 
             EquipmentItem item = new EquipmentItem();
             item.Id = ((int)kind).ToString() + "-" + rarityIndex.ToString() + "-" +
                       variant.ToString();
-            item.Name = name;
+            item.Name = names[rarityIndex, variant];
             item.Kind = kind;
             item.Rarity = rarity;
             item.Variant = variant;
             // Stats depend on kind alone, so every rarity and variant of a kind carries the same
             // bonuses. The equal-stats box pool check relies on this.
-            double baseAttack = ItemAttack(kind);
-            double baseKnowledge = ItemKnowledge(kind);
-            item.AttackBonus = baseAttack;
-            item.KnowledgeBonus = baseKnowledge;
+            item.AttackBonus = ItemAttack(kind);
+            item.KnowledgeBonus = ItemKnowledge(kind);
             return item;
         }
 
