@@ -127,8 +127,7 @@ namespace ChiikawaAdventure
             timer = Label(panel, "", new Vector2(1080, -8), new Vector2(296, 30), 22, true, TextAnchor.MiddleRight);
             var track = Box(panel, "Progress track", Vector2.up, new Vector2(20, -47), new Vector2(1358, 17), new Color(.89f, .88f, .81f));
             // The fill starts at full width. Refresh sets the width from the progress each frame.
-            var fillRect = Box(track, "Progress fill", Vector2.up, Vector2.zero, new Vector2(1358, 17), Green);
-            fill = fillRect.GetComponent<Image>();
+            fill = Box(track, "Progress fill", Vector2.up, Vector2.zero, new Vector2(1358, 17), Green).GetComponent<Image>();
             // Ramen's single-button timing game: one sweeping mark has an approachable good
             // capture area and a smaller gold perfect area, so players have visual feedback.
             timingZone = Box(track, "Good cooking timing", Vector2.up, new Vector2(1358f * .60f, 0), new Vector2(1358f * .30f, 17), new Color(.22f, .67f, .31f, .8f)).GetComponent<Image>();
