@@ -114,8 +114,7 @@ namespace ChiikawaAdventure
             questText = Label("별사탕을 모으고 숨은 장소 5곳을 찾아보세요", quest, new Vector2(23, -55), new Vector2(377, 24), 16, Muted);
 
             var counter = Box("Star candy counter", canvas.transform, new Vector2(1, 1), new Vector2(-32, -28), new Vector2(266, 76), Cream);
-            var cIcon = Icon("Candy icon", counter, star, new Vector2(26, -22), new Vector2(32, 32), Gold);
-            cIcon.rectTransform.pivot = new Vector2(0, 1);
+            Icon("Candy icon", counter, star, new Vector2(26, -22), new Vector2(32, 32), Gold).rectTransform.pivot = new Vector2(0, 1);
             candyText = Label("별사탕  0 / 24", counter, new Vector2(74, -21), new Vector2(183, 36), 26, Ink, FontStyle.Bold);
 
             var clock = Label("햇살 좋은 오후  ·  DAY 01", canvas.transform, new Vector2(-31, -117), new Vector2(268, 27), 16, new Color(1,1,.96f,.95f));
