@@ -88,14 +88,14 @@ namespace ChiikawaAdventure
             if (Finished || !started) return false;
             // Attacks are blocked while a dodge is still moving the player. A dodge ignores the
             // attack cooldown, so it can cancel straight out of an attack.
-            switch (index) { case 0: return attackCooldown <= 0 && stamina >= 8 && dodgeSeconds <= 0; case 1: return dodgeCooldown <= 0 && stamina >= DodgeCost; case 2: return heavyCooldown <= 0 && attackCooldown <= 0 && stamina >= HeavyCost && dodgeSeconds <= 0; default: return false; }
+            switch (index) { case 0: return attackCooldown <= 0 && stamina >= AttackCost && dodgeSeconds <= 0; case 1: return dodgeCooldown <= 0 && stamina >= DodgeCost; case 2: return heavyCooldown <= 0 && attackCooldown <= 0 && stamina >= HeavyCost && dodgeSeconds <= 0; default: return false; }
         }
         public override void Act(int index)
         {
             if (Finished || !started || !World || !Player) return;
             // The message names stamina only when stamina is the shortfall for that action. Any
             // other refusal is treated as a cooldown.
-            if (!CanAct(index)) { Hint(stamina < (index == 2 ? HeavyCost : index == 1 ? DodgeCost : 8) ? "스태미나가 부족해요. 잠시 숨을 고르세요." : "아직 준비 중이에요.", .65f); return; }
+            if (!CanAct(index)) { Hint(stamina < (index == 2 ? HeavyCost : index == 1 ? DodgeCost : AttackCost) ? "스태미나가 부족해요. 잠시 숨을 고르세요." : "아직 준비 중이에요.", .65f); return; }
             if (index == 1) { Dodge(); return; }
             if (index == 0 || index == 2)
             {
@@ -107,7 +107,7 @@ namespace ChiikawaAdventure
                 double multiplier = index == 2 ? 3.1 : 1; if (phase == Phase.Recovery) multiplier *= 1.5; else if (phase == Phase.Warning || phase == Phase.Danger) multiplier *= 0.45;
                 // If the world rejects the hit, no stamina or cooldown is charged.
                 if (!World.HitFieldBoss(State.Attack * multiplier)) return;
-                stamina = Mathf.Max(0, stamina - (index == 2 ? HeavyCost : 8));
+                stamina = Mathf.Max(0, stamina - (index == 2 ? HeavyCost : AttackCost));
                 attackCooldown = index == 2 ? .7f : .42f; if (index == 2) { heavyCooldown = 5f; Burst(BossCenter + new Vector3(0, 2, -1.9f), 11, true); Hint(phase == Phase.Recovery ? "빈틈 강공격! 크게 흔들렸어요!" : "강공격! 다음에는 보스의 빈틈을 노려 봐요.", .8f); }
                 else Burst(BossCenter + new Vector3(0, 1.4f, -2), 4, false);
                 UpdateWorldHealthBar(); CheckVictory();
