@@ -154,8 +154,8 @@ namespace ChiikawaAdventure
         }
         private void Dodge()
         {
-            Vector3 input = Vector3.zero; var key = Keyboard.current;
-            if (key != null) input = new Vector3((key.dKey.isPressed || key.rightArrowKey.isPressed ? 1 : 0) - (key.aKey.isPressed || key.leftArrowKey.isPressed ? 1 : 0), 0, (key.wKey.isPressed || key.upArrowKey.isPressed ? 1 : 0) - (key.sKey.isPressed || key.downArrowKey.isPressed ? 1 : 0));
+            Vector3 input = Vector3.zero; var keyboard = Keyboard.current;
+            if (keyboard != null) input = new Vector3((keyboard.dKey.isPressed || keyboard.rightArrowKey.isPressed ? 1 : 0) - (keyboard.aKey.isPressed || keyboard.leftArrowKey.isPressed ? 1 : 0), 0, (keyboard.wKey.isPressed || keyboard.upArrowKey.isPressed ? 1 : 0) - (keyboard.sKey.isPressed || keyboard.downArrowKey.isPressed ? 1 : 0));
             Quaternion view = Camera.main ? Quaternion.Euler(0, Camera.main.transform.eulerAngles.y, 0) : Quaternion.identity;
             // With no direction held, the dodge goes to the camera's right. Only the camera yaw is
             // used, so pitch never tilts the dodge.
