@@ -389,10 +389,10 @@ namespace ChiikawaAdventure
                     // The outer edge sweeps 60°..300° at radius 0.26. The inner edge sweeps
                     // 85°..275° at radius 0.226 around a centre shifted 0.11 in x, which leaves
                     // the open middle.
-                    float u=i/32f,o=Mathf.Lerp(60,300,u)*Mathf.Deg2Rad,ii=Mathf.Lerp(85,275,u)*Mathf.Deg2Rad;
+                    float u=i/32f,outerAngle=Mathf.Lerp(60,300,u)*Mathf.Deg2Rad,innerAngle=Mathf.Lerp(85,275,u)*Mathf.Deg2Rad;
                     float z=front==0?.045f:-.045f;
-                    v.Add(at+new Vector3(Mathf.Cos(o)*.26f,Mathf.Sin(o)*.26f,z));
-                    v.Add(at+new Vector3(.11f+Mathf.Cos(ii)*.226f,Mathf.Sin(ii)*.226f,z));
+                    v.Add(at+new Vector3(Mathf.Cos(outerAngle)*.26f,Mathf.Sin(outerAngle)*.26f,z));
+                    v.Add(at+new Vector3(.11f+Mathf.Cos(innerAngle)*.226f,Mathf.Sin(innerAngle)*.226f,z));
                 }
             }
             // Offset from each front vertex to its back twin: 33 samples times two vertices per
