@@ -292,7 +292,7 @@ namespace ChiikawaAdventure
             // Adding 3 mod 4 is one step left with wrap-around: 4 becomes 7 and 0 becomes 3.
             if (keyboard.leftArrowKey.wasPressedThisFrame || keyboard.aKey.wasPressedThisFrame) next = next / 4 * 4 + (next + 3) % 4;
             // With two rows of four, up and down both just swap rows: 2 becomes 6 and 6 becomes 2.
-            if (keyboard.upArrowKey.wasPressedThisFrame || keyboard.downArrowKey.wasPressedThisFrame || keyboard.wKey.wasPressedThisFrame || keyboard.sKey.wasPressedThisFrame) next = (next + 4) % 8;
+            if (keyboard.upArrowKey.wasPressedThisFrame || keyboard.downArrowKey.wasPressedThisFrame || keyboard.wKey.wasPressedThisFrame || keyboard.sKey.wasPressedThisFrame) next = (next + 4) % ChiikawaRoster.Count;
             // Number keys are checked after the arrows, so in the same frame a digit overrides any
             // arrow move.
             if (keyboard.digit1Key.wasPressedThisFrame) next = 0;
