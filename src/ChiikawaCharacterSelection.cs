@@ -397,7 +397,7 @@ namespace ChiikawaAdventure
             if (ownedEventSystem) Destroy(ownedEventSystem);
             // Runtime-created fonts, textures and sprites are not freed with the GameObject, so
             // they are destroyed here.
-            foreach (var object_ in generated) if (object_) Destroy(object_);
+            foreach (var asset in generated) if (asset) Destroy(asset);
         }
     }
 }
