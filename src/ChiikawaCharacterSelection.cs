@@ -187,8 +187,7 @@ namespace ChiikawaAdventure
             // Panel disables raycasts, so this is turned back on for the border to receive clicks.
             // The face is the tint target but lets clicks pass to the border.
             border.GetComponent<Image>().raycastTarget = true;
-            int chosenIndex = index;
-            button.onClick.AddListener(() => Select(chosenIndex));
+            button.onClick.AddListener(() => Select(index));
         }
 
         private void BuildPreview()
