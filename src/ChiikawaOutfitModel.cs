@@ -161,8 +161,8 @@ namespace ChiikawaAdventure
         void Flower(float x,float y,float size,Material petals,bool back=false)
         {
             float s=back?-1:1;
-            // 57.29578 converts radians to degrees, so each petal points along its own angle.
-            for(int i=0;i<5;i++){float a=i/5f*Mathf.PI*2,px=x+Mathf.Cos(a)*size*.3f,py=y+Mathf.Sin(a)*size*.3f;Sphere(transform,"Embroidered flower petal",new Vector3(px,py,s*Z(px,py,.084f)),new Vector3(size*.48f,size*.48f,.018f),petals,false).transform.localRotation=Quaternion.Euler(0,0,a*57.29578f);}            
+            // Rad2Deg converts radians to degrees, so each petal points along its own angle.
+            for(int i=0;i<5;i++){float a=i/5f*Mathf.PI*2,px=x+Mathf.Cos(a)*size*.3f,py=y+Mathf.Sin(a)*size*.3f;Sphere(transform,"Embroidered flower petal",new Vector3(px,py,s*Z(px,py,.084f)),new Vector3(size*.48f,size*.48f,.018f),petals,false).transform.localRotation=Quaternion.Euler(0,0,a*Mathf.Rad2Deg);}            
             Sphere(transform,"Flower sewn center",new Vector3(x,y,s*Z(x,y,.098f)),new Vector3(size*.28f,size*.28f,.019f),gold,false);
         }
         void Star(float x,float y,float size,Material material,bool back=false)
