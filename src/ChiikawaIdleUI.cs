@@ -1988,7 +1988,7 @@ namespace ChiikawaAdventure
             battleCamera = cameraObject.AddComponent<Camera>();
             battleCamera.clearFlags = CameraClearFlags.SolidColor;
             battleCamera.backgroundColor = new Color(.75f, .87f, .80f);
-            // The battle camera culls everything except layer 30, so the portrait model on layer
+            // The battle camera draws every layer except layer 30, so the portrait model on layer
             // 30 never shows up in the exam battle view.
             battleCamera.cullingMask = ~(1 << 30); // Hide portrait-only stage.
             battleCamera.orthographic = true;
